@@ -1,0 +1,56 @@
+using System;
+using System.Web;
+using System.Web.Mvc;
+using BLL;
+using Model;
+using Newtonsoft.Json;
+using System.Data;
+using Utility;
+namespace UI.Controllers
+{
+    public class OperateLogController : Controller
+    {
+        // GET: /OperateLog/
+        OperateLog bll = new OperateLog();
+        [GlobalFilter(Prama = "menu")]
+        public ActionResult Index()
+        {
+            return View();
+        }
+        [HttpPost]
+        public string GetList(QueryInfo query)
+        {            
+            DataTable ds = bll.GetList(query);
+            int totalcount=Convert.ToInt32(ds.DataSet.Tables["Page_TotalCount"].Rows[0][0].ToString());
+            return JsonConvert.SerializeObject(new { code = 0, message = "",totalcount=totalcount, data = ds });
+        }
+        [GlobalFilter]
+        public ActionResult Edit(string id)
+        {
+            OperateLogInfo model = new OperateLogInfo();
+            if (!string.IsNullOrEmpty(id))
+            {
+                model = bll.GetModel(null, Convert.ToInt32(id));
+            }
+            return View(model);
+        }
+        [HttpPost]
+        [GlobalFilter]
+        public string Edit(OperateLogInfo model)
+        {
+            return bll.AddOrEdit(model);
+        }
+        [GlobalFilter]
+        [HttpPost]
+        public string Delete(int id)
+        {
+            string error = "";
+            if (!bll.Delete(null, id))
+            {
+                error = ErrorPrompt.DeleError;
+
+            }
+            return error;
+        }
+    }
+}
