@@ -10,7 +10,7 @@ namespace UI.Controllers
 {
     public class ClassController : Controller
     {
-        [Model.GlobalFilter("menu")]
+        [GlobalFilter("menu")]
         public ActionResult Index()
         {
             return View();
@@ -27,7 +27,7 @@ namespace UI.Controllers
             return JsonConvert.SerializeObject(new { code = 0, msg = "", count = totalcount, data = dt });
         }
 
-        [Model.GlobalFilter]
+        [GlobalFilter]
         public ActionResult Edit(string id)
         {
             ClassInfo model = new ClassInfo();
@@ -40,31 +40,31 @@ namespace UI.Controllers
             return View(model);
         }
 
-        [HttpPost, Model.GlobalFilter]
+        [HttpPost, GlobalFilter]
         public string Edit(ClassInfo model)
         {
             return bll.AddOrEdit(model);
         }
 
-        [HttpPost, Model.GlobalFilter]
+        [HttpPost, GlobalFilter]
         public string Delete(int id)
         {
             return bll.DeleteClass(id);
         }
 
-        [HttpPost, Model.GlobalFilter]
+        [HttpPost, GlobalFilter]
         public string BatchDelete(string ids)
         {
             return bll.BatchDeleteClass(ids);
         }
 
-        [HttpPost, Model.GlobalFilter]
+        [HttpPost, GlobalFilter]
         public string ClearClassScore(int id)
         {
             return bll.ClearClassScore(id);
         }
 
-        [HttpPost, Model.GlobalFilter]
+        [HttpPost, GlobalFilter]
         public string ClearAllScore()
         {
             return bll.ClearAllScore();
@@ -74,7 +74,7 @@ namespace UI.Controllers
         /// 导入
         /// </summary>
         /// <returns></returns>
-        [Model.GlobalFilter]
+        [GlobalFilter]
         public string Import()
         {
             string result = "success";
@@ -164,7 +164,7 @@ namespace UI.Controllers
             return JsonConvert.SerializeObject(new { result = result, msg = msg });
         }
 
-        [Model.GlobalFilter]
+        [GlobalFilter]
         public void Export(QueryInfo query)
         {
             DataTable dt = bll.GetExportList(query);

@@ -14,7 +14,7 @@ namespace UI.Controllers
         #region 班级完成情况
         BLL.ClassQry bll = new BLL.ClassQry();
 
-        [Model.GlobalFilter("menu")]
+        [GlobalFilter("menu")]
         public ActionResult Index()
         {
             List<SelectListItem> items = new List<SelectListItem>();
@@ -40,7 +40,7 @@ namespace UI.Controllers
             return JsonConvert.SerializeObject(new { code = 0, msg = "", count = totalcount, data = dt });
         }
 
-        [Model.GlobalFilter]
+        [GlobalFilter]
         public void Export(QueryInfo query)
         {
             DataTable dt = bll.GetExportList(query);
@@ -49,7 +49,7 @@ namespace UI.Controllers
 
         }
 
-        [Model.GlobalFilter]
+        [GlobalFilter]
         public ActionResult ShowUser(string classId)
         {
             ViewData["ClassID"] = classId;
@@ -60,7 +60,7 @@ namespace UI.Controllers
         /// 导出
         /// </summary>
         /// <param name="classId"></param>
-        [Model.GlobalFilter]
+        [GlobalFilter]
         public void ExportAnswer(string classId)
         {
             DataTable dt = bll.GetExportAnswer(classId);
@@ -77,7 +77,7 @@ namespace UI.Controllers
         }
 
 
-        [Model.GlobalFilter]
+        [GlobalFilter]
         public ActionResult ShowDet(string id, string classId, string subId,string teachId, string userId, string objtype)
         {
 

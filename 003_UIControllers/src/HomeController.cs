@@ -103,12 +103,12 @@ namespace UI.Controllers
             }
             ViewBag.UserName = SessionInfo.UserName;
             ViewBag.Theme = theme;
-            ViewBag.UserSubmi = userQrybll.UserSubmi();
-            ViewBag.UserCount = userQrybll.UserCount();
-            ViewBag.TeachSubmi = teachqrybll.TeachSubmi();
-            ViewBag.TeachCount = teachqrybll.TeachCount();
-            ViewBag.ClassSubmi = classqrybll.ClassSubmi();
-            ViewBag.ClassCount = classqrybll.ClassCount();
+            ViewBag.UserSubmi = userQrybll.UserSubmi(null);
+            ViewBag.UserCount = userQrybll.UserCount(null);
+            ViewBag.TeachSubmi = teachqrybll.TeachSubmi(null);
+            ViewBag.TeachCount = teachqrybll.TeachCount(null);
+            ViewBag.ClassSubmi = classqrybll.ClassSubmi(null);
+            ViewBag.ClassCount = classqrybll.ClassCount(null);
 
             //历史记录
             ViewBag.OperDate1 = DateTime.Now.AddDays(-6).ToString("yyyy-MM-dd");

@@ -11,7 +11,7 @@ namespace UI.Controllers
     public class OperateLogController : Controller
     {
         // GET: /OperateLog/
-        OperateLog bll = new OperateLog();
+        OperLog bll = new OperLog();
         [GlobalFilter(Prama = "menu")]
         public ActionResult Index()
         {
@@ -27,7 +27,7 @@ namespace UI.Controllers
         [GlobalFilter]
         public ActionResult Edit(string id)
         {
-            OperateLogInfo model = new OperateLogInfo();
+            OperLogInfo model = new OperLogInfo();
             if (!string.IsNullOrEmpty(id))
             {
                 model = bll.GetModel(null, Convert.ToInt32(id));
@@ -36,7 +36,7 @@ namespace UI.Controllers
         }
         [HttpPost]
         [GlobalFilter]
-        public string Edit(OperateLogInfo model)
+        public string Edit(OperLogInfo model)
         {
             return bll.AddOrEdit(model);
         }

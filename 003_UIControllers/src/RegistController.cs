@@ -11,7 +11,7 @@ namespace UI.Controllers
         #region 注册
         BLL.SystemSet bll = new BLL.SystemSet();
 
-        [Model.GlobalFilter]
+        [GlobalFilter]
         public ActionResult Edit(string item)
         {
             item = "SoftReg";
@@ -24,7 +24,7 @@ namespace UI.Controllers
             return View(model);
         }
 
-        [HttpPost, Model.GlobalFilter]
+        [HttpPost, GlobalFilter]
         public string Edit(Model.SystemSetInfo model)
         {
             return bll.Edit(model);

@@ -13,8 +13,8 @@ namespace UI.Controllers
     {
         // GET: /Roles/
  
-        Roles bll = new Roles();
-        RoleUsers usersrolebll = new RoleUsers();
+        Role bll = new Role();
+        RoleUser usersrolebll = new RoleUser();
         [GlobalFilter(Prama="menu")]
         public ActionResult Index()
         {
@@ -30,7 +30,7 @@ namespace UI.Controllers
         [GlobalFilter]
         public ActionResult Edit(string id)
         {
-            RolesInfo model = new RolesInfo();
+            RoleInfo model = new RoleInfo();
             if (!string.IsNullOrEmpty(id))
             {
                 model = bll.GetModel(null, Convert.ToInt32(id));
@@ -39,7 +39,7 @@ namespace UI.Controllers
         }
         [HttpPost]
         [GlobalFilter]
-        public string Edit(RolesInfo model)
+        public string Edit(RoleInfo model)
         {
             return bll.AddOrEdit(model);
         }

@@ -12,7 +12,7 @@ namespace UI.Controllers
     {
         #region 科目
         BLL.Subject bll = new BLL.Subject();
-        [Model.GlobalFilter("menu")]
+        [GlobalFilter("menu")]
         public ActionResult Index()
         {
             return View();
@@ -26,7 +26,7 @@ namespace UI.Controllers
             return JsonConvert.SerializeObject(new { code = 0, msg = "", count = totalcount, data = dt });
         }
 
-        [Model.GlobalFilter]
+        [GlobalFilter]
         public ActionResult Edit(string id)
         {
             SubjectInfo model = new SubjectInfo();
@@ -37,7 +37,7 @@ namespace UI.Controllers
             return View(model);
         }
 
-        [HttpPost, Model.GlobalFilter]
+        [HttpPost, GlobalFilter]
         public string Edit(Model.SubjectInfo model)
         {
             return bll.AddOrEdit(model);
@@ -49,7 +49,7 @@ namespace UI.Controllers
             return bll.DeleteSubject(id);
         }
 
-        [HttpPost, Model.GlobalFilter]
+        [HttpPost, GlobalFilter]
         public string BatchDelete(string ids)
         {
             return bll.BatchDeleteSubject(ids);

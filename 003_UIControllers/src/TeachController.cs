@@ -15,7 +15,7 @@ namespace UI.Controllers
         BLL.ClassSub classsubbll = new BLL.ClassSub();
 
 
-        [Model.GlobalFilter("menu")]
+        [GlobalFilter("menu")]
         public ActionResult Index()
         {
             return View();
@@ -29,7 +29,7 @@ namespace UI.Controllers
             return JsonConvert.SerializeObject(new { code = 0, msg = "", count = totalcount, data = dt });
         }
 
-        [Model.GlobalFilter]
+        [GlobalFilter]
         public ActionResult Edit(string id)
         {
             TeachInfo model = new TeachInfo();
@@ -40,13 +40,13 @@ namespace UI.Controllers
             return View(model);
         }
 
-        [HttpPost, Model.GlobalFilter]
+        [HttpPost, GlobalFilter]
         public string Edit(Model.TeachInfo model)
         {
             return bll.AddOrEdit(model);
         }
 
-        [Model.GlobalFilter]
+        [GlobalFilter]
         public ActionResult SetClass(string id)
         {
             ViewData["TeachID"] = id;
@@ -60,7 +60,7 @@ namespace UI.Controllers
             return JsonConvert.SerializeObject(new { code = 0, msg = "", data = dt });
         }
 
-        [Model.GlobalFilter]
+        [GlobalFilter]
         public ActionResult SetClassEdit(string teachId, string classId, string subId)
         {
             TeachInfo model = bll.GetModel(null, Convert.ToInt32(teachId));
@@ -76,7 +76,7 @@ namespace UI.Controllers
             return View(model);
         }
 
-        [HttpPost, Model.GlobalFilter]
+        [HttpPost, GlobalFilter]
         public string SetClassEdit(Model.TeachInfo model)
         {
             return classsubbll.AddOrEdit(model);
@@ -113,7 +113,7 @@ namespace UI.Controllers
         /// </summary>
         /// <param name="ids"></param> 
         /// <returns></returns>
-        [HttpPost, Model.GlobalFilter]
+        [HttpPost, GlobalFilter]
         public string BatchDelete(string ids)
         {
             return bll.BatchDeleteTeach(ids);
@@ -126,7 +126,7 @@ namespace UI.Controllers
         /// <param name="classids"></param>
         /// <param name="subids"></param>
         /// <returns></returns>
-        [HttpPost, Model.GlobalFilter]
+        [HttpPost, GlobalFilter]
         public string BatchDeleteClass(int teachId, string classids, string subids)
         {
             return bll.BatchDeleteClass(teachId, classids, subids);
@@ -136,7 +136,7 @@ namespace UI.Controllers
         /// 导入
         /// </summary>
         /// <returns></returns>
-        [Model.GlobalFilter]
+        [GlobalFilter]
         public string Import()
         {
             string result = "success";
@@ -222,7 +222,7 @@ namespace UI.Controllers
             return JsonConvert.SerializeObject(new { result = result, msg = msg });
         }
 
-        [Model.GlobalFilter]
+        [GlobalFilter]
         public void Export(QueryInfo query)
         {
             DataTable dt = bll.GetExportList(query);

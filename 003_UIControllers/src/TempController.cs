@@ -14,7 +14,7 @@ namespace UI.Controllers
         #region 题库
         BLL.Temp bll = new BLL.Temp();
 
-        [Model.GlobalFilter("menu")]
+        [GlobalFilter("menu")]
         public ActionResult Index()
         {
             List<SelectListItem> items = new List<SelectListItem>();
@@ -37,7 +37,7 @@ namespace UI.Controllers
             return JsonConvert.SerializeObject(new { code = 0, msg = "", count = totalcount, data = dt });
         }
 
-        [Model.GlobalFilter]
+        [GlobalFilter]
         public ActionResult Edit(string id)
         {
             TempInfo model = new TempInfo();
@@ -48,7 +48,7 @@ namespace UI.Controllers
             return View(model);
         }
 
-        [HttpPost, Model.GlobalFilter]
+        [HttpPost, GlobalFilter]
         public string Edit(Model.TempInfo model)
         {
             return bll.AddOrEdit(model);
@@ -70,7 +70,7 @@ namespace UI.Controllers
         /// </summary>
         /// <param name="ids"></param> 
         /// <returns></returns>
-        [HttpPost, Model.GlobalFilter]
+        [HttpPost, GlobalFilter]
         public string BatchDelete(string ids)
         {
             return bll.BatchDeleteTemp(ids);

@@ -256,9 +256,9 @@ namespace UI.Controllers
                     ePath = ePath + Guid.NewGuid().ToString().Replace("-", "") + Path.GetExtension(file.FileName).ToLower();
                     file.SaveAs(ePath);  //保存上传文件
                     DataSet ds = ExcelHelper.ExcelToDataSet(ePath);
-                    if (File.Exists(ePath))  //删除上传文件
+                    if (System.IO.File.Exists(ePath))  //删除上传文件
                     {
-                        File.Delete(ePath);
+                        System.IO.File.Delete(ePath);
                     }
                     if (ds != null && ds.Tables.Count > 0)
                     {

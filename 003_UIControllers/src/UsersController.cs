@@ -13,7 +13,7 @@ namespace UI.Controllers
     {
         // GET: /Users/
         
-        Users bll = new Users();
+        User bll = new User();
         [GlobalFilter(Prama="menu")]
         public ActionResult Index()
         {
@@ -30,7 +30,7 @@ namespace UI.Controllers
         [GlobalFilter]
         public ActionResult Edit(string id)
         {
-            UsersInfo model = new UsersInfo();
+            UserInfo model = new UserInfo();
             if (!string.IsNullOrEmpty(id))
             {
                 model = bll.GetModel(null, Convert.ToInt32(id));
@@ -41,7 +41,7 @@ namespace UI.Controllers
         }
         [HttpPost]
         [GlobalFilter]
-        public string Edit(UsersInfo model)
+        public string Edit(UserInfo model)
         {
             return bll.AddOrEdit(model);
         }
@@ -49,19 +49,14 @@ namespace UI.Controllers
         [HttpPost]
         public string Delete(int id)
         {
-            string error = "";
-            if (!bll.DeleteUser(id)) {
-                error = ErrorPrompt.DeleError;
-           
-            }
-            return error;
+            return bll.DeleteUser(id);
         }
         [HttpPost]
         [GlobalFilter]
         public string SetStatus(int id,int status)
         {
             string error = "";
-            if (!bll.SetStatus(id, status)) {
+            if (!bll.SetState(id, status)) {
                 error = ErrorPrompt.SetError;
             }
             return error;
@@ -101,12 +96,12 @@ namespace UI.Controllers
         [HttpPost]
         public string UpdatePass(string oldPwd,string newPwd) {
             string error = "";
-            UsersInfo model = bll.GetModel(null, Convert.ToInt32(SessionInfo.UserID));
-            if (DESEncrypt.GetMd5Str(oldPwd) != model.Pwd)
+            UserInfo model = bll.GetModel(null, Convert.ToInt32(SessionInfo.UserID));
+            if (DESEncrypt.Encrypt(oldPwd) != model.Pwd)
             {
                 error = "原密码输入错误！";
             }
-            else if (!bll.UpdatePass(DESEncrypt.GetMd5Str(newPwd), Convert.ToInt32(SessionInfo.UserID)))
+            else if (!bll.UpdatePass(DESEncrypt.Encrypt(newPwd), Convert.ToInt32(SessionInfo.UserID)))
             {
                 error = "修改失败，请联系管理员！";
             }
@@ -124,7 +119,7 @@ namespace UI.Controllers
         [GlobalFilter]
         public ActionResult UserInfo()
         {
-            UsersInfo model = bll.GetModel(null, Convert.ToInt32(Convert.ToInt32(SessionInfo.UserID)));
+            UserInfo model = bll.GetModel(null, Convert.ToInt32(Convert.ToInt32(SessionInfo.UserID)));
             ViewBag.DeptList = new SelectList(new Department().GetModelList(), "Id", "DeptName");
 
             return View(model);

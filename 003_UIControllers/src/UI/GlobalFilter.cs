@@ -24,6 +24,15 @@ namespace UI
             _type = Type;
         }
 
+        /// <summary>
+        /// Named form of the constructor's argument: Prama = "menu" turns on the menu check.
+        /// </summary>
+        public string Prama
+        {
+            get { return _type; }
+            set { _type = value; }
+        }
+
         public override void OnActionExecuting(ActionExecutingContext filterContext)
         {
             /*禁用代理缓存：代理请求需求，不使用代理缓存*/
