@@ -40,7 +40,7 @@ database() {
     su postgres -c "psql -qtAc 'create database $name owner teacheval'"
     fresh=1
   fi
-  /usr/bin/python3 stubs/SqlServer/tds_server.py "$port" "host=127.0.0.1 dbname=$name user=teacheval password=teacheval" Database/schema.sql >>"$RUN/tds-$port.log" 2>&1 &
+  /usr/bin/python3 stubs/SqlServer/tds_server.py "$port" "host=127.0.0.1 dbname=$name user=teacheval password=teacheval" Database/schema.sql >"$RUN/tds-$port.log" 2>&1 &
   echo $! >"$RUN/tds-$port.pid"
   until (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null; do sleep 0.2; done
   if [ $fresh = 1 ]; then

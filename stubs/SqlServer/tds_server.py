@@ -151,8 +151,10 @@ def literal(value):
         return '1' if value else '0'
     if isinstance(value, (int, float, decimal.Decimal)):
         return repr(value) if isinstance(value, float) else str(value)
-    if isinstance(value, (datetime.date, datetime.datetime)):
+    if isinstance(value, datetime.datetime):
         return "'%s'" % value.isoformat(' ')
+    if isinstance(value, (datetime.date, datetime.time)):
+        return "'%s'" % value.isoformat()
     if isinstance(value, bytes):
         return "'\\x%s'::bytea" % value.hex()
     return "'%s'" % str(value).replace("'", "''")
@@ -424,26 +426,33 @@ class Session(socketserver.BaseRequestHandler):
                 kind, data = self.read_message()
                 if kind is None:
                     return
-                if kind == 0x12:
-                    self.send(self.prelogin())
-                elif kind == 0x10:
-                    self.send(self.login())
-                elif kind == 0x01:
-                    text = data[skip_all_headers(data):].decode('utf-16-le')
-                    self.send(self.run_batch(text, {}, proc=False))
-                elif kind == 0x03:
-                    self.send(self.rpc(data))
-                elif kind == 0x0E:
-                    self.send(self.transaction(data))
-                elif kind == 0x06:
-                    self.send(done(0xFD, DONE_ATTN))
-                else:
-                    self.send(error_token('request type %d is not handled' % kind) + done(0xFD, DONE_ERROR))
+                try:
+                    self.answer(kind, data)
+                except (ValueError, KeyError, IndexError, TypeError, UnicodeError, struct.error) as e:
+                    sys.stderr.write('tds_server: %r\n' % e)
+                    self.send(error_token('tds_server: %s' % e) + done(0xFD, DONE_ERROR))
         except (ConnectionError, OSError):
             pass
         finally:
             if self.pg is not None:
                 self.pg.close()
+
+    def answer(self, kind, data):
+        if kind == 0x12:
+            self.send(self.prelogin())
+        elif kind == 0x10:
+            self.send(self.login())
+        elif kind == 0x01:
+            text = data[skip_all_headers(data):].decode('utf-16-le')
+            self.send(self.run_batch(text, {}, proc=False))
+        elif kind == 0x03:
+            self.send(self.rpc(data))
+        elif kind == 0x0E:
+            self.send(self.transaction(data))
+        elif kind == 0x06:
+            self.send(done(0xFD, DONE_ATTN))
+        else:
+            self.send(error_token('request type %d is not handled' % kind) + done(0xFD, DONE_ERROR))
 
     def read_exact(self, n):
         buf = bytearray()
