@@ -3,6 +3,7 @@ using System.Data;
 using System.Linq;
 using BLL;
 using Model;
+using Newtonsoft.Json.Linq;
 using Utility;
 using Xunit;
 
@@ -185,6 +186,16 @@ namespace Tests
             Assert.Equal(0, Total(users));
             Assert.Empty(new TeachQry().GetList(new QueryInfo { Page = 1, Limit = 10 }).Rows);
             Assert.Empty(new ClassQry().GetList(new QueryInfo { Page = 1, Limit = 10 }).Rows);
+        }
+
+        [Fact]
+        public void MenuTreeForEditIsValidJson()
+        {
+            JToken top = JArray.Parse(new Menu().GetListForEdit(new QueryInfo()))[0];
+            Assert.Equal("顶级菜单", (string)top["name"]);
+            JToken basics = top["children"][0];
+            Assert.Equal("基础数据", (string)basics["name"]);
+            Assert.Equal("学生管理", (string)basics["children"][0]["name"]);
         }
 
         [Fact]
