@@ -84,6 +84,7 @@ http {
   client_max_body_size 20m;
   server {
     listen 127.0.0.1:$port;
+    location = / { return 302 /Home/Login; }
     location / {
       include /etc/nginx/fastcgi_params;
       fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
