@@ -41,7 +41,7 @@ database() {
     fresh=1
   fi
   /usr/bin/python3 stubs/SqlServer/tds_server.py "$port" "host=127.0.0.1 dbname=$name user=teacheval password=teacheval" Database/schema.sql >"$RUN/tds-$port.log" 2>&1 &
-  echo $! >"$RUN/tds-$port.pid"
+  STARTED="$STARTED $!"
   until (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null; do sleep 0.2; done
   if [ $fresh = 1 ]; then
     SQL_FILE=Database/schema.sql SQL_CONNECTION="Data Source=127.0.0.1,$port;Initial Catalog=$name;User ID=sa;Password=sa;Pooling=false" \
@@ -49,9 +49,10 @@ database() {
   fi
 }
 
+# Stops what this run started.
+STARTED=""
 stop() {
-  for f in "$RUN"/*.pid; do [ -e "$f" ] && kill "$(cat "$f")" 2>/dev/null; rm -f "$f"; done
-  [ -e "$RUN/nginx.conf" ] && nginx -c "$RUN/nginx.conf" -s quit 2>/dev/null || true
+  for pid in $STARTED; do kill "$pid" 2>/dev/null || true; done
 }
 
 test() {
@@ -72,10 +73,10 @@ start() {
   trap stop EXIT INT TERM
   local port=${PORT:-8080}
   fastcgi-mono-server4 --applications=/:"$UI" --socket=tcp:127.0.0.1:9000 >"$RUN/fastcgi.log" 2>&1 &
-  echo $! >"$RUN/fastcgi.pid"
+  STARTED="$STARTED $!"
   cat >"$RUN/nginx.conf" <<CONF
 daemon off;
-pid $RUN/nginx.pid;
+pid $RUN/nginx-$port.pid;
 error_log $RUN/nginx-error.log;
 events {}
 http {
@@ -95,6 +96,7 @@ http {
 }
 CONF
   nginx -c "$RUN/nginx.conf" &
+  STARTED="$STARTED $!"
   echo "Serving http://127.0.0.1:$port/ (Admin / admin123); Ctrl-C stops."
   wait
 }
