@@ -161,16 +161,23 @@ namespace Tests
         public void RatingIsSavedAndCountedOnTheDashboard()
         {
             var c = RatedClass("行政班", "班级教师");
+            string second = Web.Unique("");
+            Assert.Equal("", new Subject().AddOrEdit(new SubjectInfo { SubName = "s" + second }));
+            int subId = new Subject().GetSubID(null, "s" + second);
+            Assert.Equal("", new ClassSub().AddOrEdit(new TeachInfo { ClassID = c.classId, SubID = subId, TeachName = "t" + second }));
+            Assert.Equal("", new User().AddOrEditScore(new ClassScoreInfo { ClassID = c.classId, SubID = c.subId, UserID = c.userId },
+                new[] { c.tempId.ToString() }, new[] { "" }, new[] { "" }, new[] { "checked" }, new[] { "" }, new[] { "" }, new[] { "" }));
             int users = int.Parse(new UserQry().UserSubmi(null)), teachers = int.Parse(new TeachQry().TeachSubmi(null)), classes = int.Parse(new ClassQry().ClassSubmi(null));
 
-            ClassScoreInfo score = new ClassScoreInfo { ClassID = c.classId, SubID = c.subId, UserID = c.userId };
-            string answer = new User().GetUserAnswerList(null, c.classId, c.subId, c.userId, "班级教师", "");
+            ClassScoreInfo score = new ClassScoreInfo { ClassID = c.classId, SubID = subId, UserID = c.userId };
+            string answer = new User().GetUserAnswerList(null, c.classId, subId, c.userId, "班级教师", "");
             Assert.Contains("value='" + c.tempId + "'", answer);
             Assert.Equal("", new User().AddOrEditScore(score, new[] { c.tempId.ToString() }, new[] { "" }, new[] { "checked" }, new[] { "" }, new[] { "" }, new[] { "" }, new[] { "" }));
 
-            ClassScoreInfo saved = new User().GetScoreModelByKey(null, c.classId, c.subId, c.userId);
+            ClassScoreInfo saved = new User().GetScoreModelByKey(null, c.classId, subId, c.userId);
             Assert.Equal(5, saved.Score);
             Assert.Equal(1, saved.State);
+            Assert.Equal("t" + second, saved.TeachName);
             Assert.Equal(users + 1, int.Parse(new UserQry().UserSubmi(null)));
             Assert.Equal(teachers + 1, int.Parse(new TeachQry().TeachSubmi(null)));
             Assert.Equal(classes + 1, int.Parse(new ClassQry().ClassSubmi(null)));

@@ -332,10 +332,8 @@ namespace DAL
         {
             StringBuilder strSql = new StringBuilder();
             strSql.Append("select a.ScoreID,a.ClassID,b.ClassName,b.ClassType,a.SubID,c.SubName,e.TeachName,a.UserID,a.Score,a.State,a.CreateDate ");
-            // The joins through ClassSub can yield several rows for one score when a class has
-            // more than one ClassSub row. Only the first row is used, so TeachName comes from
-            // whichever row sorts first.
-            strSql.Append(" from ClassScore a left join ClassInfo b on a.ClassID=b.ClassID left join SubjectInfo c on a.SubID=c.SubID left join ClassSub d on a.ClassID=d.ClassID left join TeachInfo e on d.TeachID=e.TeachID");
+            // ClassSub is joined on class and subject, so TeachName is the teacher of the rated subject.
+            strSql.Append(" from ClassScore a left join ClassInfo b on a.ClassID=b.ClassID left join SubjectInfo c on a.SubID=c.SubID left join ClassSub d on a.ClassID=d.ClassID and a.SubID=d.SubID left join TeachInfo e on d.TeachID=e.TeachID");
             strSql.Append(" where ScoreID=@ScoreID");
             SqlParameter[] parameters = {
 					new SqlParameter("@ScoreID", SqlDbType.Int,4)
@@ -374,7 +372,7 @@ namespace DAL
         {
             StringBuilder strSql = new StringBuilder();
             strSql.Append("select a.ScoreID,a.ClassID,b.ClassName,b.ClassType,a.SubID,c.SubName,e.TeachName,a.UserID,a.Score,a.State,a.CreateDate ");
-            strSql.Append(" from ClassScore a left join ClassInfo b on a.ClassID=b.ClassID left join SubjectInfo c on a.SubID=c.SubID left join ClassSub d on a.ClassID=d.ClassID left join TeachInfo e on d.TeachID=e.TeachID");
+            strSql.Append(" from ClassScore a left join ClassInfo b on a.ClassID=b.ClassID left join SubjectInfo c on a.SubID=c.SubID left join ClassSub d on a.ClassID=d.ClassID and a.SubID=d.SubID left join TeachInfo e on d.TeachID=e.TeachID");
             strSql.Append(" where a.ClassID=@ClassID and a.SubID=@SubID and a.UserID=@UserID");
             SqlParameter[] parameters = {
 					new SqlParameter("@ClassID", SqlDbType.Int,4),

@@ -560,7 +560,7 @@ class Session(socketserver.BaseRequestHandler):
             except psycopg2.Error as e:
                 if self.in_tran:
                     cur.execute('rollback to savepoint stmt')
-                message = (e.pgerror or str(e)).strip()
+                message = e.diag.message_primary or str(e).strip()
                 sys.stderr.write('tds_server: %s\n  in: %s\n' % (message, sql))
                 out += error_token(message) + done(token, DONE_ERROR | (0 if last else DONE_MORE))
                 break
