@@ -3,7 +3,7 @@
 #   bash run.sh install   packages from Debian, NuGet and npm
 #   bash run.sh build     install, then build every project
 #   bash run.sh test      build, start PostgreSQL and the SQL Server stand-in on a fresh database, run the tests
-#   bash run.sh start     build, then serve the application at http://127.0.0.1:${PORT:-8080}/ until Ctrl-C
+#   bash run.sh start     build, then serve the application at http://127.0.0.1:${PORT:-8080}/TeachEval/ until Ctrl-C
 set -euo pipefail
 cd "$(dirname "$0")"
 ROOT=$PWD
@@ -72,7 +72,9 @@ start() {
   database teacheval 14330
   trap stop EXIT INT TERM
   local port=${PORT:-8080}
-  fastcgi-mono-server4 --applications=/:"$UI" --socket=tcp:127.0.0.1:9000 >"$RUN/fastcgi.log" 2>&1 &
+  # The application lives in a virtual directory, as its links expect (ExcelHelper builds the error
+  # workbook's link from the application path).
+  fastcgi-mono-server4 --applications=/TeachEval:"$UI" --socket=tcp:127.0.0.1:9000 >"$RUN/fastcgi.log" 2>&1 &
   STARTED="$STARTED $!"
   cat >"$RUN/nginx.conf" <<CONF
 daemon off;
@@ -85,8 +87,8 @@ http {
   client_max_body_size 20m;
   server {
     listen 127.0.0.1:$port;
-    location = / { return 302 /Home/Login; }
-    location / {
+    location ~ ^/(TeachEval/?)?\$ { return 302 /TeachEval/Home/Login; }
+    location /TeachEval/ {
       include /etc/nginx/fastcgi_params;
       fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
       fastcgi_param PATH_INFO "";
@@ -97,7 +99,7 @@ http {
 CONF
   nginx -c "$RUN/nginx.conf" &
   STARTED="$STARTED $!"
-  echo "Serving http://127.0.0.1:$port/ (Admin / admin123); Ctrl-C stops."
+  echo "Serving http://127.0.0.1:$port/TeachEval/ (Admin / admin123); Ctrl-C stops."
   wait
 }
 
