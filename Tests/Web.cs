@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
+using System.Web.Hosting;
 using System.Web.SessionState;
 using Model;
 
@@ -31,10 +32,25 @@ namespace Tests
 
         public static void NewSession()
         {
-            HttpContext context = new HttpContext(new HttpRequest("", "http://127.0.0.1/", ""), new HttpResponse(new StringWriter()));
+            Body = new MemoryStream();
+            HttpContext context = new HttpContext(new Worker());
             SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("test", new SessionStateItemCollection(),
                 new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
             HttpContext.Current = context;
+        }
+
+        /// <summary>What the current request's response sent.</summary>
+        public static MemoryStream Body { get; private set; }
+
+        /// <summary>A request for the application's root, whose answer goes to Body.</summary>
+        private class Worker : SimpleWorkerRequest
+        {
+            public Worker() : base("/", AppDomain.CurrentDomain.BaseDirectory, "", "", TextWriter.Null) { }
+
+            public override void SendResponseFromMemory(byte[] data, int length)
+            {
+                Body.Write(data, 0, length);
+            }
         }
 
         /// <summary>A new session signed in as the seeded administrator Admin.</summary>
