@@ -51,14 +51,24 @@ database() {
 
 # Stops what this run started.
 STARTED=""
+# sms PORT: the SMS gateway stand-in, with the account that the seed's MessSet holds; the program
+# reaches it through http_proxy.
+sms() {
+  /usr/bin/python3 stubs/Sms/sms_server.py "$1" teacheval 5e1f0c2a9b7d4e83 "$RUN/sms.log" >"$RUN/sms-$1.out" 2>&1 &
+  STARTED="$STARTED $!"
+  until (exec 3<>/dev/tcp/127.0.0.1/$1) 2>/dev/null; do sleep 0.2; done
+  export http_proxy=http://127.0.0.1:$1
+}
+
 stop() {
   for pid in $STARTED; do kill "$pid" 2>/dev/null || true; done
 }
 
 test() {
   build
-  FRESH=1 database teacheval_test 14331
   trap stop EXIT
+  FRESH=1 database teacheval_test 14331
+  sms 8026
   local runner=$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe
   mono "$runner" Tests/bin/Tests.dll -parallel none | tee "$RUN/test.log" || true
   [[ $(cat "$RUN/test.log") =~ Total:\ ([0-9]+),\ Errors:\ ([0-9]+),\ Failed:\ ([0-9]+) ]]
@@ -69,8 +79,9 @@ test() {
 
 start() {
   build
-  database teacheval 14330
   trap stop EXIT INT TERM
+  database teacheval 14330
+  sms 8025
   local port=${PORT:-8080}
   # The application lives in a virtual directory, as its links expect (ExcelHelper builds the error
   # workbook's link from the application path).
