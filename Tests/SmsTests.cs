@@ -1,4 +1,6 @@
 using System.IO;
+using System.Threading.Tasks;
+using System.Web;
 using Model;
 using UI.Controllers;
 using Xunit;
@@ -43,6 +45,23 @@ namespace Tests
             UserInfo user = NewUser("");
             Assert.Equal("", Web.Controller(new UserController()).SendMess(user.UserID));
             Assert.Equal("手机号码为空", MessState(user));
+        }
+
+        [Fact]
+        public void SmsToAllSetsEveryStateAndFreesEachConnection()
+        {
+            UserInfo valid = NewUser("13812345679"), empty = NewUser(""), invalid = NewUser("12345");
+            HttpContext context = HttpContext.Current;
+            Task<string> all = Task.Run(() =>
+            {
+                HttpContext.Current = context;
+                return Web.Controller(new UserController()).AllMess();
+            });
+            Assert.True(all.Wait(60000), "a message waits for a connection that an earlier one still holds");
+            Assert.Equal("", all.Result);
+            Assert.Equal("发送成功", MessState(valid));
+            Assert.Equal("手机号码为空", MessState(empty));
+            Assert.Equal("手机号格式不正确", MessState(invalid));
         }
     }
 }

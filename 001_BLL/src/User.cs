@@ -926,10 +926,13 @@ namespace BLL
                 wReq.UserAgent = "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.1)";
                 wReq.Method = "GET";
                 wReq.Timeout = 1800000;
-                WebResponse wResp = wReq.GetResponse();
-                Stream s = wResp.GetResponseStream();
-                StreamReader sr = new StreamReader(s, System.Text.Encoding.Default);
-                return GetMobileMSMStatus(sr.ReadToEnd());
+                // The response is closed, so its connection goes back to the pool for the next message.
+                using (WebResponse wResp = wReq.GetResponse())
+                {
+                    Stream s = wResp.GetResponseStream();
+                    StreamReader sr = new StreamReader(s, System.Text.Encoding.Default);
+                    return GetMobileMSMStatus(sr.ReadToEnd());
+                }
             }
             catch (Exception er)
             {
