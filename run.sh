@@ -34,7 +34,7 @@ database() {
   pg_ctlcluster 15 main start 2>/dev/null || true
   until su postgres -c "psql -qtAc 'select 1'" >/dev/null 2>&1; do sleep 0.5; done
   su postgres -c "psql -qtAc \"do \\\$\\\$ begin if not exists (select from pg_roles where rolname='teacheval') then create role teacheval login password 'teacheval'; end if; end \\\$\\\$\""
-  if [ "${FRESH:-}" = 1 ]; then su postgres -c "psql -qtAc 'drop database if exists $name'"; fi
+  if [ "${FRESH:-}" = 1 ]; then su postgres -c "psql -qtAc 'drop database if exists $name with (force)'"; fi
   local fresh=0
   if ! su postgres -c "psql -qtAc \"select 1 from pg_database where datname='$name'\"" | grep -q 1; then
     su postgres -c "psql -qtAc 'create database $name owner teacheval'"
