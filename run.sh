@@ -31,7 +31,10 @@ build() {
 # database NAME PORT: PostgreSQL with the database NAME, and the stand-in for it on PORT.
 database() {
   local name=$1 port=$2
-  pg_ctlcluster 15 main start 2>/dev/null || true
+  if ! pg_ctlcluster 15 main status >/dev/null 2>&1; then
+    pg_ctlcluster 15 main start
+    PG_STARTED=1
+  fi
   until su postgres -c "psql -qtAc 'select 1'" >/dev/null 2>&1; do sleep 0.5; done
   su postgres -c "psql -qtAc \"do \\\$\\\$ begin if not exists (select from pg_roles where rolname='teacheval') then create role teacheval login password 'teacheval'; end if; end \\\$\\\$\""
   if [ "${FRESH:-}" = 1 ]; then su postgres -c "psql -qtAc 'drop database if exists $name with (force)'"; fi
@@ -49,8 +52,6 @@ database() {
   fi
 }
 
-# Stops what this run started.
-STARTED=""
 # sms PORT: the SMS gateway stand-in, with the account that the seed's MessSet holds; the program
 # reaches it through http_proxy.
 sms() {
@@ -60,8 +61,12 @@ sms() {
   export http_proxy=http://127.0.0.1:$1
 }
 
+# Stops what this run started.
+STARTED=""
+PG_STARTED=""
 stop() {
   for pid in $STARTED; do kill "$pid" 2>/dev/null || true; done
+  if [ -n "$PG_STARTED" ]; then pg_ctlcluster 15 main stop || true; fi
 }
 
 test() {
