@@ -147,16 +147,12 @@ def translate(sql):
 def literal(value):
     if value is None:
         return 'NULL'
-    if isinstance(value, bool):
-        return '1' if value else '0'
-    if isinstance(value, (int, float, decimal.Decimal)):
-        return repr(value) if isinstance(value, float) else str(value)
+    if isinstance(value, int):
+        return str(value)
     if isinstance(value, datetime.datetime):
         return "'%s'" % value.isoformat(' ')
-    if isinstance(value, (datetime.date, datetime.time)):
+    if isinstance(value, datetime.date):
         return "'%s'" % value.isoformat()
-    if isinstance(value, bytes):
-        return "'\\x%s'::bytea" % value.hex()
     return "'%s'" % str(value).replace("'", "''")
 
 
@@ -204,8 +200,7 @@ def error_token(message, number=50000, severity=16):
 
 INT_OIDS = {20, 21, 23, 26}
 NUM_OIDS = {1700}
-FLOAT_OIDS = {700, 701}
-DATE_OID, TS_OIDS, BOOL_OID = 1082, {1114, 1184}, 16
+DATE_OID, TS_OIDS = 1082, {1114, 1184}
 
 
 def column_kind(col, values):
@@ -216,28 +211,20 @@ def column_kind(col, values):
         scale = col.scale if col.scale is not None and col.scale >= 0 else max(
             [-v.as_tuple().exponent for v in values if v is not None and v.as_tuple().exponent < 0] or [0])
         return ('dec', min(scale, 38))
-    if oid in FLOAT_OIDS:
-        return 'float'
     if oid == DATE_OID:
         return 'date'
     if oid in TS_OIDS:
         return 'datetime'
-    if oid == BOOL_OID:
-        return 'bit'
     return 'nvarchar' if all(v is None or len(str(v)) <= 4000 for v in values) else 'nvarcharmax'
 
 
 def type_info(kind):
     if kind == 'int':
         return b'\x26\x04'
-    if kind == 'float':
-        return b'\x6d\x08'
     if kind == 'date':
         return b'\x28'
     if kind == 'datetime':
         return b'\x6f\x08'
-    if kind == 'bit':
-        return b'\x68\x01'
     if kind == 'nvarchar':
         return b'\xe7' + struct.pack('<H', 8000) + COLLATION
     if kind == 'nvarcharmax':
@@ -264,10 +251,6 @@ def encode_value(kind, v):
         return b'\x00'
     if kind == 'int':
         return b'\x04' + struct.pack('<i', int(v))
-    if kind == 'float':
-        return b'\x08' + struct.pack('<d', float(v))
-    if kind == 'bit':
-        return b'\x01' + bytes([1 if v else 0])
     if kind == 'date':
         return b'\x03' + struct.pack('<I', (v - DAY0).days)[:3]
     if kind == 'datetime':
@@ -336,9 +319,9 @@ def decode_text(data, collation, wide):
 
 
 def read_param_value(r):
-    """Reads TYPE_INFO and the value of one RPC parameter."""
+    """Reads TYPE_INFO and the value of one RPC parameter, of the types the program sends."""
     t = r.unpack('<B')
-    if t in (0x26, 0x68, 0x6D, 0x6E, 0x6F, 0x24):          # INTN BITN FLTN MONEYN DATETIMN GUIDN
+    if t in (0x26, 0x6F):                                    # INTN DATETIMN
         r.unpack('<B')
         size = r.unpack('<B')
         if size == 0:
@@ -346,62 +329,20 @@ def read_param_value(r):
         data = r.take(size)
         if t == 0x26:
             return int.from_bytes(data, 'little', signed=size > 1)
-        if t == 0x68:
-            return data[0] != 0
-        if t == 0x6D:
-            return struct.unpack('<d' if size == 8 else '<f', data)[0]
-        if t == 0x6E:
-            raw = struct.unpack('<q', data[4:] + data[:4])[0] if size == 8 else struct.unpack('<i', data)[0]
-            return decimal.Decimal(raw).scaleb(-4)
-        if t == 0x6F:
-            if size == 8:
-                days, ticks = struct.unpack('<iI', data)
-                return DAY1900 + datetime.timedelta(days=days, seconds=ticks / 300.0)
-            days, minutes = struct.unpack('<HH', data)
-            return DAY1900 + datetime.timedelta(days=days, minutes=minutes)
-        return data.hex()
-    if t in (0x6A, 0x6C):                                    # DECIMALN NUMERICN
-        r.unpack('<B')
-        r.unpack('<B')
-        scale = r.unpack('<B')
-        size = r.unpack('<B')
-        if size == 0:
-            return None
-        data = r.take(size)
-        value = decimal.Decimal(int.from_bytes(data[1:], 'little')).scaleb(-scale)
-        return value if data[0] == 1 else -value
+        days, ticks = struct.unpack('<iI', data)
+        return DAY1900 + datetime.timedelta(days=days, seconds=ticks / 300.0)
     if t == 0x28:                                            # DATEN
         size = r.unpack('<B')
         return None if size == 0 else DAY0 + datetime.timedelta(days=int.from_bytes(r.take(3), 'little'))
-    if t in (0x29, 0x2A, 0x2B):                              # TIMEN DATETIME2N DATETIMEOFFSETN
-        scale = r.unpack('<B')
-        size = r.unpack('<B')
-        if size == 0:
-            return None
-        data = r.take(size)
-        tlen = size - 3 - (2 if t == 0x2B else 0) if t != 0x29 else size
-        seconds = int.from_bytes(data[:tlen], 'little') / 10 ** scale
-        if t == 0x29:
-            return (datetime.datetime.min + datetime.timedelta(seconds=seconds)).time()
-        days = int.from_bytes(data[tlen:tlen + 3], 'little')
-        return datetime.datetime(1, 1, 1) + datetime.timedelta(days=days, seconds=seconds)
-    if t in (0xA7, 0xAF, 0xE7, 0xEF, 0xA5, 0xAD):            # (N)VARCHAR (N)CHAR VARBINARY BINARY
+    if t in (0xA7, 0xE7):                                    # BIGVARCHAR NVARCHAR
         maxlen = r.unpack('<H')
-        collation = r.take(5) if t not in (0xA5, 0xAD) else b''
+        collation = r.take(5)
         if maxlen == 0xFFFF:
             data = r.plp()
         else:
             size = r.unpack('<H')
             data = None if size == 0xFFFF else r.take(size)
-        if t in (0xA5, 0xAD):
-            return data
-        return decode_text(data, collation, t in (0xE7, 0xEF))
-    if t in (0x23, 0x63, 0x22):                              # TEXT NTEXT IMAGE
-        r.unpack('<I')
-        collation = r.take(5) if t != 0x22 else b''
-        size = r.unpack('<i')
-        data = None if size == -1 else r.take(size)
-        return data if t == 0x22 else decode_text(data, collation, t == 0x63)
+        return decode_text(data, collation, t == 0xE7)
     raise ValueError('parameter type 0x%02x is not handled' % t)
 
 
