@@ -101,6 +101,7 @@ http {
   include /etc/nginx/mime.types;
   access_log $RUN/nginx-access.log;
   client_max_body_size 20m;
+  charset utf-8;
   server {
     listen 127.0.0.1:$port;
     location ~ ^/(TeachEval/?)?\$ { return 302 /TeachEval/Home/Login; }

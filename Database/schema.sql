@@ -69,7 +69,7 @@ create table ClassScore (
     ClassID int not null,
     SubID int not null,
     UserID int not null,
-    Score int not null,
+    Score decimal(18,2) not null,
     State tinyint not null,
     CreateDate date not null
 );
@@ -190,6 +190,10 @@ insert into MenuInfo(ParentID,MenuName,Type,Link,Icon,State,Sort,CreateUserID,Cr
 insert into MenuInfo(ParentID,MenuName,Type,Link,Icon,State,Sort,CreateUserID,CreateDate) values (3,'软件注册',1,'/Regist/Edit','layui-icon layui-icon-key',1,35,1,getdate());
 insert into MenuInfo(ParentID,MenuName,Type,Link,Icon,State,Sort,CreateUserID,CreateDate) values (3,'帮助',1,'/Help/Index','layui-icon layui-icon-help',1,36,1,getdate());
 insert into RoleMenu(RoleID,MenuID) select 1,MenuID from MenuInfo;
+
+insert into DictKey(KeyName) values ('班级类型');
+insert into DictKey(KeyName) values ('评价对象');
+insert into DictKey(KeyName) values ('题型');
 
 insert into SystemSet(Item,Col1,Col2,Col3,CreateUserID) values ('SoftReg','','','',1);
 insert into SystemSet(Item,Col1,Col2,Col3,CreateUserID) values ('MessSet','teacheval','5e1f0c2a9b7d4e83','您的评价系统帐号为[LoginID]，密码为[Pwd]，请登录后修改密码。',1);

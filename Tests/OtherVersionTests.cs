@@ -66,9 +66,10 @@ namespace Tests
         {
             DictController dict = Web.Controller(new DictController());
             string value = Web.Unique("v");
-            Assert.Equal("", dict.Edit(new DictValueInfo { KeyID = 7, ValueName = value }));
-            JObject list = JObject.Parse(dict.GetList(new QueryInfo { KeyID = "7", Page = 1, Limit = 10 }));
+            Assert.Equal("", dict.Edit(new DictValueInfo { KeyID = 1, ValueName = value }));
+            JObject list = JObject.Parse(dict.GetList(new QueryInfo { KeyID = "1", Page = 1, Limit = 10 }));
             Assert.Equal(value, (string)list["data"].Last["ValueName"]);
+            Assert.Equal("班级类型", (string)list["data"].Last["KeyName"]);
         }
 
         [Fact]
