@@ -119,11 +119,12 @@ namespace Tests
         {
             MenuController menu = Web.Controller(new MenuController());
             string link = "/" + Web.Unique("M") + "/Index";
-            Assert.Equal("", menu.Edit(new MenuInfo { ParentID = 3, MenuName = "新菜单", Link = link, Sort = 99 }));
+            Assert.Equal("", menu.Edit(new MenuInfo { ParentID = 3, MenuName = "新\"菜单\"", Link = link, Sort = 99 }));
             Assert.Equal("Url[" + link + "]已存在，请重新输入！", menu.Edit(new MenuInfo { ParentID = 3, MenuName = "重复", Link = link }));
             int id = (int)new BLL.Menu().GetList(new QueryInfo()).Rows.Cast<DataRow>().Single(r => (string)r["Link"] == link)["MenuID"];
             Assert.Equal("", menu.SetState(id, 0));
             Assert.Equal(0, new BLL.Menu().GetModel(null, id).State);
+            Assert.Contains("新\"菜单\"", JArray.Parse(new BLL.Menu().GetListForEdit(new QueryInfo())).SelectTokens("$..name").Select(t => (string)t));
             Assert.Equal("存在下级菜单，不允许删除！", menu.Delete(3));
             Assert.Equal("", menu.Delete(id));
         }

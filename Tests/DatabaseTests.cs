@@ -24,7 +24,7 @@ namespace Tests
             return (int)page.DataSet.Tables["Page_TotalCount"].Rows[0][0];
         }
 
-        private static int Count(string sql, params object[] values)
+        internal static int Count(string sql, params object[] values)
         {
             var parameters = values.Select((v, i) => new System.Data.SqlClient.SqlParameter("@p" + i, v)).ToArray();
             return (int)SQLHelper.ExecuteScalar(sql, parameters);
@@ -152,6 +152,8 @@ namespace Tests
             Assert.Equal(c.teachId, (int)subjects.Rows.Cast<DataRow>().Single()["TeachID"]);
             DataTable students = new ClassUser().GetList(new QueryInfo { ClassID = c.classId.ToString() });
             Assert.Equal(c.userId, (int)students.Rows.Cast<DataRow>().Single()["UserID"]);
+            Assert.NotEqual("", new ClassUser().BatchDeleteClassUser(c.classId, c.userId + ",x"));
+            Assert.Equal(1, Count("select count(*) from ClassUser where ClassID=@p0", c.classId));
 
             Assert.Equal("", new ClassUser().DeleteClassUser(c.classId, c.userId));
             Assert.Equal(0, new ClassUser().GetList(new QueryInfo { ClassID = c.classId.ToString() }).Rows.Count);
@@ -193,6 +195,10 @@ namespace Tests
             Assert.Equal(0, Total(users));
             Assert.Empty(new TeachQry().GetList(new QueryInfo { Page = 1, Limit = 10 }).Rows);
             Assert.Empty(new ClassQry().GetList(new QueryInfo { Page = 1, Limit = 10 }).Rows);
+            QueryInfo byAverage = new QueryInfo { OrderField = "AvgSco", OrderBy = "desc" };
+            Assert.Empty(new UserQry().GetExportList(byAverage).Rows);
+            Assert.Empty(new TeachQry().GetExportList(byAverage).Rows);
+            Assert.Empty(new ClassQry().GetExportList(byAverage).Rows);
         }
 
         [Fact]

@@ -27,6 +27,7 @@ namespace Tests
             Assert.Equal("1", (string)Login("Admin", "admin123", "xxxx")["msg"]);
             Assert.Equal("2", (string)Login("Admin", "wrong", "AB3K")["msg"]);
             Assert.Null(SessionInfo.UserID);
+            Assert.Equal("1", (string)JObject.Parse(Web.Controller(new HomeController()).Login("Admin", "admin123", "ab3k"))["msg"]);
 
             JObject ok = Login("Admin", "admin123", "AB3K");
             Assert.Equal("4", (string)ok["msg"]);
@@ -82,6 +83,18 @@ namespace Tests
             ActionExecutingContext stranger = HelpIndex();
             new GlobalFilter().OnActionExecuting(stranger);
             Assert.Equal("../Home/ReturnTo", ((RedirectResult)stranger.Result).Url);
+
+            // Every action that changes data carries the filter, so a stranger changes nothing.
+            foreach (System.Type controller in new[] { typeof(DepartmentController), typeof(DictController), typeof(MenuController), typeof(SubjectController), typeof(TeachController), typeof(TempController), typeof(UserController), typeof(UsersController) })
+            {
+                foreach (System.Reflection.MethodInfo action in controller.GetMethods())
+                {
+                    if (action.IsDefined(typeof(HttpPostAttribute), false) && action.ReturnType == typeof(string) && !action.Name.StartsWith("Get") && !action.Name.StartsWith("UpdatePass"))
+                    {
+                        Assert.True(action.IsDefined(typeof(GlobalFilter), false), controller.Name + "." + action.Name);
+                    }
+                }
+            }
         }
     }
 }

@@ -34,18 +34,21 @@ namespace Tests
         [Fact]
         public void RatingFormSavesAndReopensWithTheAnswers()
         {
+            Assert.Equal("", new BLL.Temp().AddOrEdit(new TempInfo { ObjType = "课后教师", TitleText = "a" + c.tempId, QuesType = "意见建议" }));
+            int advice = new BLL.Temp().GetTempID(null, "课后教师", "a" + c.tempId);
             UserController user = Web.Controller(new UserController());
             ViewResult form = (ViewResult)user.ClassSub("", c.classId.ToString(), c.subId.ToString(), c.teachId.ToString(), c.userId.ToString(), "课后教师");
             Assert.Equal(0, ((ClassScoreInfo)form.Model).ScoreID);
             Assert.Contains("value='" + c.tempId + "' readonly>", (string)user.ViewBag.UserAnswer);
 
-            Assert.Equal("", user.ClassSub("0", c.classId.ToString(), c.subId.ToString(), c.userId.ToString(), new[] { c.tempId.ToString() }, new string[] { null },
-                new string[] { null }, new[] { "checked" }, new string[] { null }, new string[] { null }, new string[] { null }));
+            Assert.Equal("", user.ClassSub("0", c.classId.ToString(), c.subId.ToString(), c.userId.ToString(), new[] { c.tempId.ToString(), advice.ToString() }, new string[] { null, null },
+                new string[] { null, null }, new[] { "checked", null }, new string[] { null, null }, new string[] { null, null }, new[] { null, "作业<少>一些" }));
 
             form = (ViewResult)Web.Controller(new UserController()).ClassSub("", c.classId.ToString(), c.subId.ToString(), c.teachId.ToString(), c.userId.ToString(), "课后教师");
             ClassScoreInfo score = (ClassScoreInfo)form.Model;
             Assert.Equal(1, score.Score);
             Assert.Contains("value='checked' type='radio' checked", (string)form.ViewBag.UserAnswer);
+            Assert.Contains(">作业&lt;少&gt;一些</textarea>", (string)form.ViewBag.UserAnswer);
             Assert.Contains("color: #07c160'>", new BLL.User().GetClassSubList("课后班"));
         }
 

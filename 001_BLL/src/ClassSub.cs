@@ -263,9 +263,9 @@ namespace BLL
                         model.ClassID = Convert.ToInt32(classId);
                         model.SubID = modelSubject.SubID;
                         model.TeachID = new Teach().GetModelByTeachName(tran, model.TeachName).TeachID;
-                        if (!Exists(null, model.ClassID.ToString(), model.SubID.ToString()))
+                        if (!Exists(tran, model.ClassID.ToString(), model.SubID.ToString()))
                         {
-                            if (!Add(null,model))
+                            if (!Add(tran,model))
                             {
                                 throw new Exception(ErrorPrompt.AddError);
                             }

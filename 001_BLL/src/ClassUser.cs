@@ -186,15 +186,15 @@ namespace BLL
                 for (int i = 0; i < idList.Length; i++)
                 {
                     //删除班级用户的所有答卷
-                    if (!new Class().DeleteUserAnswer(null, classId, Convert.ToInt32(idList[i])))
+                    if (!new Class().DeleteUserAnswer(tran, classId, Convert.ToInt32(idList[i])))
                     {
                     }
                     //删除班级用户的考试成绩
-                    if (!new Class().DeleteUserScore(null, classId, Convert.ToInt32(idList[i])))
+                    if (!new Class().DeleteUserScore(tran, classId, Convert.ToInt32(idList[i])))
                     {
                     }
                     //删除班级用户
-                    if (!Delete(null,classId,Convert.ToInt32(idList[i])))
+                    if (!Delete(tran,classId,Convert.ToInt32(idList[i])))
                     {
                     }
                 }
@@ -221,7 +221,7 @@ namespace BLL
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
                     //查询用户是否存在
-                    Model.UserInfo modelUser = new User().GetModelByLoginID(tran,dt.Rows[i]["帐号"].ToString());
+                    Model.UserInfo modelUser = new User().GetModelByLoginID(tran,dt.Rows[i]["帐号"].ToString().Trim());
                     Model.UserInfo model = new Model.UserInfo();
                     if (modelUser == null)
                     {
@@ -239,9 +239,9 @@ namespace BLL
                         
                         model.ClassID = Convert.ToInt32(classId);
                          model.UserID = new User().GetModelByLoginID(tran,model.LoginID).UserID;
-                        if (!Exists(null,model.ClassID.ToString(), model.UserID.ToString()))
+                        if (!Exists(tran,model.ClassID.ToString(), model.UserID.ToString()))
                         {
-                            if (!Add(null,model))
+                            if (!Add(tran,model))
                             {
                                 throw new Exception(ErrorPrompt.AddError);
                             }

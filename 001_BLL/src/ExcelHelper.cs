@@ -76,11 +76,10 @@ namespace BLL
                     row.Cells[j].CellStyle = cs;
                 }
             }
-            using (MemoryStream stream = new MemoryStream())
-            {
-                workbook.Write(stream);
-                return stream;
-            }
+            MemoryStream stream = new MemoryStream();
+            workbook.Write(stream);
+            stream.Position = 0;
+            return stream;
         }
 
         /// <summary>
@@ -156,7 +155,7 @@ namespace BLL
                     HttpContext.Current.Response.HeaderEncoding = System.Text.Encoding.UTF8;
                     HttpContext.Current.Response.AddHeader("Content-Disposition", "attachment; filename=" + HttpUtility.UrlEncode(fileName) + ".xls");
                     HttpContext.Current.Response.Clear();
-                    HttpContext.Current.Response.BinaryWrite(stream.GetBuffer());
+                    HttpContext.Current.Response.BinaryWrite(stream.ToArray());
                     HttpContext.Current.Response.Flush();
                     HttpContext.Current.Response.End();
                 }
@@ -186,29 +185,31 @@ namespace BLL
                     connStr = "Provider=Microsoft.Jet.OLEDB.4.0;" + "Data Source=" + path + ";Extended Properties='Excel 8.0;HDR=Yes;IMEX=1'";
                 }
 
-                OleDbConnection Conn = new OleDbConnection(connStr);
-                Conn.Open();
-                DataTable dtSheetName = Conn.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, null);  //获取Excel的所有Sheet名称  
-                DataSet ds = new DataSet();
-                string strExcel = string.Empty;
-                string sheetName = string.Empty;
-
-                //对原有的Excel进行读取操作  
-                for (int i = 0; i < dtSheetName.Rows.Count; i++)
+                using (OleDbConnection Conn = new OleDbConnection(connStr))
                 {
-                    sheetName = Convert.ToString(dtSheetName.Rows[i][2]);
-                    if (sheetName.IndexOf("'") == 0 && sheetName.Substring(sheetName.Length - 1, 1) == "'")
+                    Conn.Open();
+                    DataTable dtSheetName = Conn.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, null);  //获取Excel的所有Sheet名称  
+                    DataSet ds = new DataSet();
+                    string strExcel = string.Empty;
+                    string sheetName = string.Empty;
+
+                    //对原有的Excel进行读取操作  
+                    for (int i = 0; i < dtSheetName.Rows.Count; i++)
                     {
-                        sheetName = sheetName.Substring(1, sheetName.LastIndexOf("'") - 1);
+                        sheetName = Convert.ToString(dtSheetName.Rows[i][2]);
+                        if (sheetName.IndexOf("'") == 0 && sheetName.Substring(sheetName.Length - 1, 1) == "'")
+                        {
+                            sheetName = sheetName.Substring(1, sheetName.LastIndexOf("'") - 1);
+                        }
+
+                        strExcel = "select * from [" + sheetName + "] ";
+                        OleDbDataAdapter odda = new OleDbDataAdapter(strExcel, Conn);
+                        odda.Fill(ds, sheetName);
                     }
 
-                    strExcel = "select * from [" + sheetName + "] ";
-                    OleDbDataAdapter odda = new OleDbDataAdapter(strExcel, Conn);
-                    odda.Fill(ds, sheetName);
+                    Conn.Close();
+                    return ds;
                 }
-
-                Conn.Close();
-                return ds;
             }
             catch (Exception)
             {
@@ -274,7 +275,7 @@ namespace BLL
             {
                 workbook.Write(fileStream);
             }
-            return HttpContext.Current.Request.ApplicationPath + virtualPath;
+            return HttpContext.Current.Request.ApplicationPath.TrimEnd('/') + virtualPath;
         }
     }
 }

@@ -212,7 +212,7 @@ namespace BLL
                 {
                     strb.Append("{");
                     strb.Append("\"id\":" + row["MenuID"]);
-                    strb.Append(",\"name\":\"" + row["MenuName"] + "\"");
+                    strb.Append(",\"name\":" + Newtonsoft.Json.JsonConvert.SerializeObject(row["MenuName"]));
                     strb.Append(",\"open\":true");
 
                     string childstr = GetTreeJsonForEdit(Convert.ToInt32(row["MenuID"]), dt);

@@ -293,8 +293,8 @@ namespace BLL
 
             try
             {
-                //只能删除自己添加的
-                if (GetModel(null, teachId).CreateUserID != Convert.ToInt32(Model.SessionInfo.UserID))
+                //只能删除自己添加的，且只删除该教师的班级科目
+                if (GetModel(null, teachId).CreateUserID != Convert.ToInt32(Model.SessionInfo.UserID) || new BLL.ClassSub().GetModel(null, classId, subId)?.TeachID != teachId)
                 {
                     throw new Exception("对不起，您没有此操作权限！");
                 }
@@ -340,6 +340,11 @@ namespace BLL
 
                     for (int i = 0; i < strClassids.Length; i++)
                     {
+                        //只删除该教师的班级科目
+                        if (new BLL.ClassSub().GetModel(null, Convert.ToInt32(strClassids[i]), Convert.ToInt32(strSubids[i]))?.TeachID != teachId)
+                        {
+                            throw new Exception("对不起，您没有此操作权限！");
+                        }
                         //删除班级科目的当次考试答案
                         BLL.Class bll1 = new BLL.Class();
                         bll1.DeleteSubAnswer(null, Convert.ToInt32(strClassids[i]), Convert.ToInt32(strSubids[i]));

@@ -195,6 +195,7 @@ namespace BLL
                             {
                                 if (!Delete(null, Convert.ToInt32(idList[i])))
                                 {
+                                    throw new Exception(ErrorPrompt.DeleError);
                                 }
                             }
                         }

@@ -316,6 +316,8 @@ namespace BLL
                         throw new Exception("帐号[" + model.LoginID + "]已存在，请重新输入！");
                     }
                 }
+                model.Type = modelUser.Type;
+                model.State = modelUser.State;
                 if (!UpdateSelf(null, model))
                 {
                     throw new Exception(Utility.ErrorPrompt.UpdateError);
@@ -466,7 +468,7 @@ namespace BLL
                         }
                         if (!Delete(null, Convert.ToInt32(ArrIDs[i])))
                         {
-
+                            throw new Exception(Utility.ErrorPrompt.DeleError);
                         }
                     }
                 }
@@ -781,7 +783,7 @@ namespace BLL
                     ErrorInfo += "<div class='weui-cells__title'>" + (i + 1).ToString() + "．" + dt.Rows[i]["TitleText"].ToString() + "</div>";
                     ErrorInfo += "<div class='weui-form'>";
                     ErrorInfo += "<div class='weui-form-li'>";
-                    ErrorInfo += "<textarea class='weui-form-area' name='Advice" + (i + 1).ToString() + "' id='Advice" + (i + 1).ToString() + "' rows='5' cols='60' " + state + " >" + dt.Rows[i]["UserAdvice"].ToString() + "</textarea>";
+                    ErrorInfo += "<textarea class='weui-form-area' name='Advice" + (i + 1).ToString() + "' id='Advice" + (i + 1).ToString() + "' rows='5' cols='60' " + state + " >" + System.Web.HttpUtility.HtmlEncode(dt.Rows[i]["UserAdvice"].ToString()) + "</textarea>";
                     ErrorInfo += "</div>";
                     ErrorInfo += "</div>";
                 }
@@ -918,7 +920,7 @@ namespace BLL
         /// <returns></returns>
         public static string SendMobileMSM(string uid, string key, string mobile, string body)
         {
-            string sURL = "http://utf8.sms.webchinese.cn/?Uid=" + uid + "&Key=" + key + "&smsMob=" + mobile + "&smsText=" + body;
+            string sURL = "http://utf8.sms.webchinese.cn/?Uid=" + System.Web.HttpUtility.UrlEncode(uid) + "&Key=" + System.Web.HttpUtility.UrlEncode(key) + "&smsMob=" + System.Web.HttpUtility.UrlEncode(mobile) + "&smsText=" + System.Web.HttpUtility.UrlEncode(body);
             string str = sURL.Trim().ToString();
             try
             {
@@ -975,7 +977,8 @@ namespace BLL
                     rstr = "短信内容为空";
                     break;
                 default:
-                    rstr = "发送成功";
+                    //成功时返回发送的短信条数
+                    rstr = int.TryParse(str, out int sent) && sent > 0 ? "发送成功" : "发送异常";
                     break;
             }
             return rstr;

@@ -50,15 +50,21 @@ namespace BLL
                 int y2 = random.Next(height);
                 Color clr = color[random.Next(color.Length)];
 
-                graphic.DrawLine(new Pen(clr), x1, y1, x2, y2);
+                using (Pen pen = new Pen(clr))
+                {
+                    graphic.DrawLine(pen, x1, y1, x2, y2);
+                }
             }
 
             for (int i = 0; i < chkCode.Length; i++)
             {
                 string fname = familyfants[random.Next(familyfants.Length)];
-                Font f = new System.Drawing.Font(fname, intFontSize);
                 Color clr = color[random.Next(color.Length)];
-                graphic.DrawString(chkCode[i].ToString(), f, new SolidBrush(clr), (float)i * 18 + 5, (float)2);
+                using (Font f = new System.Drawing.Font(fname, intFontSize))
+                using (SolidBrush brush = new SolidBrush(clr))
+                {
+                    graphic.DrawString(chkCode[i].ToString(), f, brush, (float)i * 18 + 5, (float)2);
+                }
             }
 
             for (int i = 0; i < 100; i++)

@@ -135,7 +135,7 @@ namespace DAL
             //构造排序条件
             if (!string.IsNullOrEmpty(query.OrderField) && IsSafeOrder(query))
             {
-                strSql.Append(" order by a." + query.OrderField + " " + query.OrderBy);
+                strSql.Append(" order by " + query.OrderField + " " + query.OrderBy);
             }
             else
             {

@@ -144,11 +144,11 @@ namespace DAL
                 strSql.Append(" and 1=2");
             }
 
-            // The export prefixes the field with "a.", so only TeachInfo columns sort here. For
-            // example, TeachName desc becomes "order by a.TeachName desc".
+            // The field is passed without a table prefix, as in the list, so the computed columns sort
+            // too. For example, TeachName desc becomes "order by TeachName desc".
             if (IsSafeOrder(query))
             {
-                strSql.Append(" order by a." + query.OrderField + " " + query.OrderBy);
+                strSql.Append(" order by " + query.OrderField + " " + query.OrderBy);
             }
             else
             {
@@ -205,7 +205,8 @@ namespace DAL
 
             StringBuilder strSql=new StringBuilder();
             strSql.Append("select a.ClassID,a.ClassName,a.ClassType,a.SubID,a.SubName,a.TeachID,a.TeachName,a.UserID,a.LoginID,b.ScoreID,cast(cast(b.Score as dec(18,2)) as char) as Score ");
-            // @TeachID is referenced here whatever value query.TeachID has.
+            // @TeachID is referenced here whatever value query.TeachID has; without one it is NULL
+            // and the list is empty.
             strSql.Append(" from (select a1.ClassID,a3.ClassName,a3.ClassType,a2.SubID,a4.SubName,a5.TeachID,a5.TeachName,a1.UserID,a6.LoginID from ClassUser a1,ClassSub a2,ClassInfo a3,SubjectInfo a4,TeachInfo a5,UserInfo a6 where a1.ClassID=a2.ClassID and a2.ClassID=a3.ClassID and a2.SubID=a4.SubID and a2.TeachID=a5.TeachID and a1.UserID=a6.UserID and a2.TeachID=@TeachID) a left join ClassScore b on a.ClassID=b.ClassID and a.SubID=b.SubID and a.UserID=b.UserID");
             strSql.Append(" where 1=1");
 
@@ -213,6 +214,10 @@ namespace DAL
             if (!(string.IsNullOrEmpty(query.TeachID)))
             {
                 lstParam.Add(new SqlParameter("@TeachID", query.TeachID));
+            }
+            else
+            {
+                lstParam.Add(new SqlParameter("@TeachID", DBNull.Value));
             }
             if (IsSafeOrder(query))
             {

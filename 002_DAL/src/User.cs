@@ -1107,7 +1107,7 @@ namespace DAL
 					new SqlParameter("@ClassID", SqlDbType.Int,4),
 					new SqlParameter("@SubID", SqlDbType.Int,4),
                     new SqlParameter("@UserID", SqlDbType.Int,4),
-					new SqlParameter("@Score", SqlDbType.Int,4),
+					new SqlParameter("@Score", SqlDbType.Float,8),
 					new SqlParameter("@State", SqlDbType.TinyInt,1),
 					new SqlParameter("@CreateDate", SqlDbType.Date,3)};
             parameters[0].Value = model.ClassID;
@@ -1147,7 +1147,7 @@ namespace DAL
 					new SqlParameter("@ClassID", SqlDbType.Int,4),
 					new SqlParameter("@SubID", SqlDbType.Int,4),
 					new SqlParameter("@UserID", SqlDbType.Int,4),
-					new SqlParameter("@Score", SqlDbType.Int,4),
+					new SqlParameter("@Score", SqlDbType.Float,8),
 					new SqlParameter("@State", SqlDbType.TinyInt,1)};
             parameters[0].Value = model.ScoreID;
             parameters[1].Value = model.ClassID;

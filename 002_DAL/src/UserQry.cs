@@ -140,10 +140,10 @@ namespace DAL
                 strSql.Append(" and 1=2");
             }
 
-            // The field is prefixed with "a.", so only UserInfo columns sort here.
+            // The field is passed without a table prefix, as in the list, so the computed columns sort too.
             if (IsSafeOrder(query))
             {
-                strSql.Append(" order by a." + query.OrderField + " " + query.OrderBy);
+                strSql.Append(" order by " + query.OrderField + " " + query.OrderBy);
             }
             else
             {
@@ -198,7 +198,8 @@ namespace DAL
 
             StringBuilder strSql=new StringBuilder();
             strSql.Append("select a.ClassID,a.ClassName,a.ClassType,a.SubID,a.SubName,a.TeachID,a.TeachName,a.UserID,a.LoginID,b.ScoreID,cast(cast(b.Score as dec(18,2)) as char) as Score ");
-            // @UserID is referenced inside the derived table whatever value query.UserID has.
+            // @UserID is referenced inside the derived table whatever value query.UserID has;
+            // without one it is NULL and the list is empty.
             strSql.Append(" from (select a1.ClassID,a3.ClassName,a3.ClassType,a2.SubID,a4.SubName,a5.TeachID,a5.TeachName,a1.UserID,a6.LoginID from ClassUser a1,ClassSub a2,ClassInfo a3,SubjectInfo a4,TeachInfo a5,UserInfo a6 where a1.ClassID=a2.ClassID and a2.ClassID=a3.ClassID and a2.SubID=a4.SubID and a2.TeachID=a5.TeachID and a1.UserID=a6.UserID and a1.UserID=@UserID) a left join ClassScore b on a.ClassID=b.ClassID and a.SubID=b.SubID and a.UserID=b.UserID");
             strSql.Append(" where 1=1");
 
@@ -206,6 +207,10 @@ namespace DAL
             if (!(string.IsNullOrEmpty(query.UserID)))
             {
                 lstParam.Add(new SqlParameter("@UserID", query.UserID));
+            }
+            else
+            {
+                lstParam.Add(new SqlParameter("@UserID", DBNull.Value));
             }
             if (IsSafeOrder(query))
             {

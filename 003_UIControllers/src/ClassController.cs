@@ -159,7 +159,7 @@ namespace UI.Controllers
             catch (Exception e)
             {
                 result = "error";
-                msg = e.ToString();
+                msg = e.Message;
             }
             return JsonConvert.SerializeObject(new { result = result, msg = msg });
         }

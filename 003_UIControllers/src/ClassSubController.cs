@@ -174,7 +174,7 @@ namespace UI.Controllers
             catch (Exception ex)
             {
                 flag = "error";
-                msg = ex.ToString();
+                msg = ex.Message;
             }
 
             return JsonConvert.SerializeObject(new { flag = flag, msg = msg });

@@ -172,7 +172,7 @@ namespace UI.Controllers
             catch (Exception ex)
             {
                 flag = "error";
-                msg = ex.ToString();
+                msg = ex.Message;
             }
 
             return JsonConvert.SerializeObject(new { flag = flag, msg = msg });

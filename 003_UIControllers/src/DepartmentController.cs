@@ -45,6 +45,7 @@ namespace UI.Controllers
         }
 
         [HttpPost]
+        [GlobalFilter]
         public string Delete(int id)
         {
             return bll.DeleteDept(id);
@@ -70,7 +71,7 @@ namespace UI.Controllers
             DataTable dt = bll.GetList(query);
             for (int i = 0; i < dt.Rows.Count; i++)
             {
-                tree = tree + "{\"id\":" + dt.Rows[i]["DeptID"] + ",\"name\":\"" + dt.Rows[i]["DeptName"] + "\",\"pId\":" + dt.Rows[i]["ParentID"] + ",\"font\":{'font-size':'14px'},\"open\":true },";
+                tree = tree + "{\"id\":" + dt.Rows[i]["DeptID"] + ",\"name\":" + JsonConvert.SerializeObject(dt.Rows[i]["DeptName"]) + ",\"pId\":" + dt.Rows[i]["ParentID"] + ",\"font\":{'font-size':'14px'},\"open\":true },";
             }
             tree = "[" + tree + "]";            
             return tree;

@@ -50,6 +50,7 @@ namespace UI.Controllers
         }
 
         [HttpPost]
+        [GlobalFilter]
         public string Delete(int id)
         {
             string error = "";
@@ -68,7 +69,7 @@ namespace UI.Controllers
             DataTable dt = new DictKey().GetAll();
             for (int i = 0; i < dt.Rows.Count; i++)
             {
-                tree = tree + "{\"id\":" + dt.Rows[i]["KeyID"] + ",\"name\":\"" + dt.Rows[i]["KeyName"] + "\",\"pId\":0" + ",\"font\":{'font-size':'14px'}},";
+                tree = tree + "{\"id\":" + dt.Rows[i]["KeyID"] + ",\"name\":" + JsonConvert.SerializeObject(dt.Rows[i]["KeyName"]) + ",\"pId\":0" + ",\"font\":{'font-size':'14px'}},";
             }
             tree = "["+tree+"{\"id\":0,\"name\":\"全部\",\"pId\":-1,\"open\":true }]";     
             return tree;

@@ -34,11 +34,11 @@ namespace UI.Controllers
             string msg="";//1验证码错误，2密码错误，3账号不可用，4登录成功
             string type = "";
             if(Session["verifyCode"]!=null && vercode.ToLower()==Session["verifyCode"].ToString()) {
+                Session["verifyCode"] = null;
                 var modelObj = userbll.GetModelByName(loginId,DESEncrypt.Encrypt(pwd));
                 OperLogInfo operLog = new OperLogInfo();
                 if(modelObj!=null) {
                     if(modelObj.State==1) {
-                        Session["verifyCode"] = null;
                         SessionInfo.UserID = modelObj.UserID;
                         SessionInfo.LoginID = modelObj.LoginID;
                         SessionInfo.UserName = modelObj.UserName;

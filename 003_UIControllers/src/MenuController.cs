@@ -77,6 +77,7 @@ namespace UI.Controllers
         /// 删除菜单
         /// </summary>
         [HttpPost]
+        [GlobalFilter]
         public string Delete(int id)
         {
             return bll.DeleteMenu(id);
@@ -85,6 +86,7 @@ namespace UI.Controllers
         /// 设置菜单是否可用
         /// </summary>
         [HttpPost]
+        [GlobalFilter]
         public string SetState(int id, int state)
         {
             string result = "";

@@ -44,6 +44,7 @@ namespace UI.Controllers
         }
 
         [HttpPost]
+        [GlobalFilter]
         public string Delete(int id)
         {
             return bll.DeleteSubject(id);

@@ -89,6 +89,7 @@ namespace UI.Controllers
         /// <param name="id"></param>
         /// <returns></returns>
         [HttpPost]
+        [GlobalFilter]
         public string Delete(int id)
         {
             return bll.DeleteTeach(id);
@@ -103,6 +104,7 @@ namespace UI.Controllers
         /// <param name="subId"></param>
         /// <returns></returns>
         [HttpPost]
+        [GlobalFilter]
         public string DeleteClass(int teachId, int classId, int subId)
         {
             return bll.DeleteClass(teachId, classId, subId);
@@ -217,7 +219,7 @@ namespace UI.Controllers
             catch (Exception e)
             {
                 result = "error";
-                msg = e.ToString();
+                msg = e.Message;
             }
             return JsonConvert.SerializeObject(new { result = result, msg = msg });
         }

@@ -60,6 +60,7 @@ namespace UI.Controllers
         /// <param name="id"></param>
         /// <returns></returns>
         [HttpPost]
+        [GlobalFilter]
         public string Delete(int id)
         {
             return bll.DeleteTemp(id);
@@ -83,6 +84,7 @@ namespace UI.Controllers
         /// <param name="id"></param>
         /// <returns></returns>
         [HttpPost]
+        [GlobalFilter]
         public string MoveUp(int id)
         {
             return bll.MoveUp(id);
@@ -94,6 +96,7 @@ namespace UI.Controllers
         /// <param name="id"></param>
         /// <returns></returns>
         [HttpPost]
+        [GlobalFilter]
         public string MoveDown(int id)
         {
             return bll.MoveDown(id);

@@ -84,8 +84,10 @@ namespace UI.Controllers
         /// 修改个人信息
         /// </summary>
         [HttpPost]  
+        [GlobalFilter]
         public string EditSelf(UserInfo model)
         {
+            model.UserID = Convert.ToInt32(SessionInfo.UserID);
             return bll.EditSelf(model);
         }
 
@@ -179,6 +181,7 @@ namespace UI.Controllers
         /// 发送短信
         /// </summary>
         [HttpPost]
+        [GlobalFilter]
         public string SendMess(int id)
         {
             string vError = "";
@@ -199,6 +202,7 @@ namespace UI.Controllers
         /// 重置密码
         /// </summary>
         [HttpPost]
+        [GlobalFilter]
         public string Reset(int id)
         {
             string vError = "";
@@ -320,7 +324,7 @@ namespace UI.Controllers
             catch (Exception ex)
             {
                 state = "error";
-                message = ex.ToString();
+                message = ex.Message;
             }
             return JsonConvert.SerializeObject(new { state = state, message = message });
         }

@@ -84,6 +84,7 @@ namespace UI.Controllers
             return JsonConvert.SerializeObject(new { ds = ds, flag = flag });
         }
         [HttpPost]
+        [GlobalFilter]
         public string SetMenu(List<int> menuID, int userID) {
             return new UserMenu().SetMenu(menuID,userID);
         
@@ -108,6 +109,7 @@ namespace UI.Controllers
             return error;
         }
         [HttpPost]
+        [GlobalFilter]
         public string Reset(int id) {
             string error = "";
             if (!bll.ResetPwd(id))

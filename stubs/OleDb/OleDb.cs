@@ -14,7 +14,7 @@ namespace System.Data.OleDb
         public static readonly Guid Tables = new Guid("c8b52229-5cf3-11ce-ade5-00aa0044773d");
     }
 
-    public class OleDbConnection
+    public class OleDbConnection : IDisposable
     {
         private readonly string path;
         internal bool HasHeader { get; }
@@ -38,6 +38,11 @@ namespace System.Data.OleDb
         public void Close()
         {
             Workbook = null;
+        }
+
+        public void Dispose()
+        {
+            Close();
         }
 
         /// <summary>

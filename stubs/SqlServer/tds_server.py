@@ -321,7 +321,7 @@ def decode_text(data, collation, wide):
 def read_param_value(r):
     """Reads TYPE_INFO and the value of one RPC parameter, of the types the program sends."""
     t = r.unpack('<B')
-    if t in (0x26, 0x6F):                                    # INTN DATETIMN
+    if t in (0x26, 0x6D, 0x6F):                              # INTN FLTN DATETIMN
         r.unpack('<B')
         size = r.unpack('<B')
         if size == 0:
@@ -329,6 +329,8 @@ def read_param_value(r):
         data = r.take(size)
         if t == 0x26:
             return int.from_bytes(data, 'little', signed=size > 1)
+        if t == 0x6D:
+            return struct.unpack('<d' if size == 8 else '<f', data)[0]
         days, ticks = struct.unpack('<iI', data)
         return DAY1900 + datetime.timedelta(days=days, seconds=ticks / 300.0)
     if t == 0x28:                                            # DATEN
