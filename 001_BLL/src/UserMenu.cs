@@ -156,7 +156,7 @@ namespace BLL
                        }
                        str.Append("  <a href='javascript:;'>");
                        str.Append("    <i class='" + row["Icon"] + "'></i>&nbsp;&nbsp;");
-                       str.Append(System.Web.HttpUtility.HtmlEncode(row["MenuName"]) + "</a>");
+                       str.Append(row["MenuName"] + "</a>");
                        // The recursive output is turned from li into dd entries and loses the
                        // top-level class, because inside a layui-nav-child dl only dd entries are
                        // expected.
@@ -172,7 +172,7 @@ namespace BLL
                        str.Append("<dd>");
                        str.Append("  <a href='javascript:;'>");
                        str.Append(space + "    <i class='" + row["Icon"] + "'></i>&nbsp;&nbsp;");
-                       str.Append(System.Web.HttpUtility.HtmlEncode(row["MenuName"]) + "</a>");
+                       str.Append(row["MenuName"] + "</a>");
                        str.Append("  <dl class='layui-nav-child'>" 
                            + GetLeftMenu((int)row["MenuID"], dt, level + 1).Replace("<li", "<dd").Replace("</li>", "</dd>").Replace("class='layui-nav-item'", "") + "</dl>");
                        str.Append("</dd>");
@@ -187,7 +187,7 @@ namespace BLL
                        // "../User/List.aspx". An empty link stays empty.
                        str.Append("  <a href='javascript:;' lay-href='" + (row["Link"].ToString().Trim() == "" ? "" : "..") + row["Link"].ToString().Trim() + "'>");
                        str.Append("    <i class='" + row["Icon"] + "'></i>&nbsp;&nbsp;");
-                       str.Append(System.Web.HttpUtility.HtmlEncode(row["MenuName"]) + "</a>");
+                       str.Append(row["MenuName"] + "</a>");
                        str.Append("</li>");
                    }
                    else
@@ -195,7 +195,7 @@ namespace BLL
                        str.Append("<dd>");
                        str.Append("  <a href='javascript:;' lay-href='" + (row["Link"].ToString().Trim() == "" ? "" : "..") + row["Link"].ToString().Trim() + "'>");
                        str.Append(space + "    <i class='" + row["Icon"] + "'></i>&nbsp;&nbsp;");
-                       str.Append(System.Web.HttpUtility.HtmlEncode(row["MenuName"]) + "</a>");
+                       str.Append(row["MenuName"] + "</a>");
                        str.Append("</dd>");
                    }
                }
