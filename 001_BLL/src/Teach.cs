@@ -294,7 +294,7 @@ namespace BLL
             try
             {
                 //只能删除自己添加的，且只删除该教师的班级科目
-                if (GetModel(null, teachId).CreateUserID != Convert.ToInt32(Model.SessionInfo.UserID) || new BLL.ClassSub().GetModel(null, classId, subId)?.TeachID != teachId)
+                if (GetModel(null, teachId).CreateUserID != Convert.ToInt32(Model.SessionInfo.UserID) || (new BLL.ClassSub().GetModel(null, classId, subId)?.TeachID ?? teachId) != teachId)
                 {
                     throw new Exception("对不起，您没有此操作权限！");
                 }
@@ -341,7 +341,7 @@ namespace BLL
                     for (int i = 0; i < strClassids.Length; i++)
                     {
                         //只删除该教师的班级科目
-                        if (new BLL.ClassSub().GetModel(null, Convert.ToInt32(strClassids[i]), Convert.ToInt32(strSubids[i]))?.TeachID != teachId)
+                        if ((new BLL.ClassSub().GetModel(null, Convert.ToInt32(strClassids[i]), Convert.ToInt32(strSubids[i]))?.TeachID ?? teachId) != teachId)
                         {
                             throw new Exception("对不起，您没有此操作权限！");
                         }
