@@ -46,6 +46,9 @@ namespace Tests
                 new[] { "s" + key, "t" + key, "13600000005", "" }, new[] { "s2" + key, "o" + key, "", "" }).Import(c.classId.ToString()));
             Assert.Equal("error", (string)refused["flag"]);
             Assert.Equal(1, DatabaseTests.Count("select count(*) from ClassSub where ClassID=@p0", c.classId));
+            Web.SignIn(999, "other", 1);
+            Assert.Equal("", new BLL.User().DeleteUser(new BLL.User().GetModelByLoginID("o" + key).UserID));
+            Assert.Equal("", new BLL.Teach().DeleteTeach(new BLL.Teach().GetTeachID(null, "o" + key)));
         }
 
         [Fact]
