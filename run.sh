@@ -7,7 +7,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 ROOT=$PWD
-UI=$ROOT/003_UIControllers/src/UI
+UI=$ROOT/UI
 RUN=$ROOT/.run
 export MONO_IOMAP=all
 mkdir -p "$RUN"
