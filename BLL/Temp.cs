@@ -220,17 +220,17 @@ namespace BLL
             object tran = transModle.CreatTransaction();
             try
             {
-                TempInfo modle = GetModel(tran, tempId);
-                TempInfo modlePre = GetPreModel(tran, tempId);
-                if (modlePre != null )
+                TempInfo model = GetModel(tran, tempId);
+                TempInfo modelPre = GetPreModel(tran, tempId);
+                if (modelPre != null )
                 {
-                      modle.TempID = modlePre.TempID;
-                      modlePre.TempID = tempId;
-                      if (!Update(tran,modle))
+                      model.TempID = modelPre.TempID;
+                      modelPre.TempID = tempId;
+                      if (!Update(tran,model))
                       {
                                 throw new Exception(ErrorPrompt.UpdateError);
                       }
-                      if (!Update(tran,modlePre))
+                      if (!Update(tran,modelPre))
                       {
                                 throw new Exception(ErrorPrompt.UpdateError);
 											}
@@ -254,17 +254,17 @@ namespace BLL
             Transaction transModle = new Transaction();
             object tran = transModle.CreatTransaction();
             try { 
-				TempInfo modle = GetModel(tran, tempId);
-                TempInfo modleNext = GetNextModel(tran, tempId);
-                if (modleNext != null )
+				TempInfo model = GetModel(tran, tempId);
+                TempInfo modelNext = GetNextModel(tran, tempId);
+                if (modelNext != null )
                 {
-                      modle.TempID = modleNext.TempID;
-                      modleNext.TempID = tempId;
-                      if (!Update(tran,modle))
+                      model.TempID = modelNext.TempID;
+                      modelNext.TempID = tempId;
+                      if (!Update(tran,model))
                       {
                                 throw new Exception(ErrorPrompt.UpdateError);
                       }
-                      if (!Update(tran,modleNext))
+                      if (!Update(tran,modelNext))
                       {
                                 throw new Exception(ErrorPrompt.UpdateError);
 											}

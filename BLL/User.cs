@@ -629,37 +629,37 @@ namespace BLL
         /// </summary>
         public string GetClassSubList(string classType)
         {
-            string ErrorInfo = "";
+            string json = "";
             DataTable dt = dal.GetClassSubList(classType);
-            ErrorInfo += "[";
+            json += "[";
             if (dt.Rows.Count > 0)
             {
-                ErrorInfo += "{\"text\":\"<div style='overflow-y: scroll; width: 100%; height: " + Math.Min(40 * 7, (dt.Rows.Count * 40)) + "px; border: 0px solid #E6E6E6;'>";
+                json += "{\"text\":\"<div style='overflow-y: scroll; width: 100%; height: " + Math.Min(40 * 7, (dt.Rows.Count * 40)) + "px; border: 0px solid #E6E6E6;'>";
             }
             for (int i = 0; i < dt.Rows.Count; i++)
             {
                 switch(dt.Rows[i]["SubName"].ToString())
                 {
                     case "学校":
-                        ErrorInfo += "<div onclick=classsub('" + dt.Rows[i]["ScoreID"] + "','" + dt.Rows[i]["ClassID"] + "','" + dt.Rows[i]["SubID"] + "','" + dt.Rows[i]["TeachID"] + "','" + dt.Rows[i]["UserID"] + "','学校') style='height: 40px; line-height: 40px; border: 0px solid #E6E6E6; color: " + (dt.Rows[i]["State"].ToString() == "1" ? "#07c160" : "#f60") + "'>" + dt.Rows[i]["SubName"] + "</div>";
+                        json += "<div onclick=classsub('" + dt.Rows[i]["ScoreID"] + "','" + dt.Rows[i]["ClassID"] + "','" + dt.Rows[i]["SubID"] + "','" + dt.Rows[i]["TeachID"] + "','" + dt.Rows[i]["UserID"] + "','学校') style='height: 40px; line-height: 40px; border: 0px solid #E6E6E6; color: " + (dt.Rows[i]["State"].ToString() == "1" ? "#07c160" : "#f60") + "'>" + dt.Rows[i]["SubName"] + "</div>";
                         break;
                     case "食堂":
-                        ErrorInfo += "<div onclick=classsub('" + dt.Rows[i]["ScoreID"] + "','" + dt.Rows[i]["ClassID"] + "','" + dt.Rows[i]["SubID"] + "','" + dt.Rows[i]["TeachID"] + "','" + dt.Rows[i]["UserID"] + "','食堂') style='height: 40px; line-height: 40px; border: 0px solid #E6E6E6; color: " + (dt.Rows[i]["State"].ToString() == "1" ? "#07c160" : "#f60") + "'>" + dt.Rows[i]["SubName"] + "</div>";
+                        json += "<div onclick=classsub('" + dt.Rows[i]["ScoreID"] + "','" + dt.Rows[i]["ClassID"] + "','" + dt.Rows[i]["SubID"] + "','" + dt.Rows[i]["TeachID"] + "','" + dt.Rows[i]["UserID"] + "','食堂') style='height: 40px; line-height: 40px; border: 0px solid #E6E6E6; color: " + (dt.Rows[i]["State"].ToString() == "1" ? "#07c160" : "#f60") + "'>" + dt.Rows[i]["SubName"] + "</div>";
                         break;
                     case "班主任":
-                        ErrorInfo += "<div onclick=classsub('" + dt.Rows[i]["ScoreID"] + "','" + dt.Rows[i]["ClassID"] + "','" + dt.Rows[i]["SubID"] + "','" + dt.Rows[i]["TeachID"] + "','" + dt.Rows[i]["UserID"] + "','班主任') style='height: 40px; line-height: 40px; border: 0px solid #E6E6E6; color: " + (dt.Rows[i]["State"].ToString() == "1" ? "#07c160" : "#f60") + "'>" + dt.Rows[i]["SubName"] + "</div>";
+                        json += "<div onclick=classsub('" + dt.Rows[i]["ScoreID"] + "','" + dt.Rows[i]["ClassID"] + "','" + dt.Rows[i]["SubID"] + "','" + dt.Rows[i]["TeachID"] + "','" + dt.Rows[i]["UserID"] + "','班主任') style='height: 40px; line-height: 40px; border: 0px solid #E6E6E6; color: " + (dt.Rows[i]["State"].ToString() == "1" ? "#07c160" : "#f60") + "'>" + dt.Rows[i]["SubName"] + "</div>";
                         break;
                     default:
-                        ErrorInfo += "<div onclick=classsub('" + dt.Rows[i]["ScoreID"] + "','" + dt.Rows[i]["ClassID"] + "','" + dt.Rows[i]["SubID"] + "','" + dt.Rows[i]["TeachID"] + "','" + dt.Rows[i]["UserID"] + "','" + (classType == "行政班" ? "班级教师" : "课后教师") + "') style='height: 40px; line-height: 40px; border: 0px solid #E6E6E6; color: " + (dt.Rows[i]["State"].ToString() == "1" ? "#07c160" : "#f60") + "'>" + dt.Rows[i]["SubName"] + "</div>";
+                        json += "<div onclick=classsub('" + dt.Rows[i]["ScoreID"] + "','" + dt.Rows[i]["ClassID"] + "','" + dt.Rows[i]["SubID"] + "','" + dt.Rows[i]["TeachID"] + "','" + dt.Rows[i]["UserID"] + "','" + (classType == "行政班" ? "班级教师" : "课后教师") + "') style='height: 40px; line-height: 40px; border: 0px solid #E6E6E6; color: " + (dt.Rows[i]["State"].ToString() == "1" ? "#07c160" : "#f60") + "'>" + dt.Rows[i]["SubName"] + "</div>";
                         break;
                 }
             }
             if (dt.Rows.Count > 0)
             {
-                ErrorInfo += "</div>\"}";
+                json += "</div>\"}";
             }
-            ErrorInfo += "]";
-            return ErrorInfo;
+            json += "]";
+            return json;
         }
 
         /// <summary>
@@ -667,20 +667,20 @@ namespace BLL
         /// </summary>
         public string GetClassNameList(object tran, int userId)
         {
-            string ErrorInfo = "";
+            string html = "";
             DataTable dt = dal.GetClassNameList();
             for (int i = 0; i < dt.Rows.Count; i++)
             {
                 if (new ClassUser().GetModel(tran, Convert.ToInt32(dt.Rows[i]["ClassID"].ToString()), userId) != null)
                 {
-                    ErrorInfo += "&nbsp;&nbsp;<input type='checkbox' name='classid' lay-skin='primary' title='" + dt.Rows[i]["ClassName"].ToString() + "' value='" + dt.Rows[i]["ClassID"].ToString() + "' checked><br>";
+                    html += "&nbsp;&nbsp;<input type='checkbox' name='classid' lay-skin='primary' title='" + dt.Rows[i]["ClassName"].ToString() + "' value='" + dt.Rows[i]["ClassID"].ToString() + "' checked><br>";
                 }
                 else
                 {
-                    ErrorInfo += "&nbsp;&nbsp;<input type='checkbox' name='classid' lay-skin='primary' title='" + dt.Rows[i]["ClassName"].ToString() + "' value='" + dt.Rows[i]["ClassID"].ToString() + "'><br>";
+                    html += "&nbsp;&nbsp;<input type='checkbox' name='classid' lay-skin='primary' title='" + dt.Rows[i]["ClassName"].ToString() + "' value='" + dt.Rows[i]["ClassID"].ToString() + "'><br>";
                 }
             }
-            return ErrorInfo;
+            return html;
         }
 
         /// <summary>
@@ -733,62 +733,62 @@ namespace BLL
         /// </summary>
         public string GetUserAnswerList(object tran, int classId, int subId, int userId, string objType, string state)
         {
-            string ErrorInfo = "";
-            DataTable dt = dal.GetUserAnswerList(tran, Convert.ToInt32(classId), Convert.ToInt32(subId), Convert.ToInt32(userId), objType);
-            ErrorInfo += "<input type='hidden' name='QuesCount' id='QuesCount' value='" + dt.Rows.Count.ToString() + "' readonly>";
+            string html = "";
+            DataTable dt = dal.GetUserAnswerList(tran, classId, subId, userId, objType);
+            html += "<input type='hidden' name='QuesCount' id='QuesCount' value='" + dt.Rows.Count.ToString() + "' readonly>";
             for (int i = 0; i < dt.Rows.Count; i++)
             {
-                ErrorInfo += "<input type='hidden' name='TempID" + (i + 1).ToString() + "' id='TempID" + (i + 1).ToString() + "' value='" + dt.Rows[i]["TempID"].ToString() + "' readonly>";
-                ErrorInfo += "<input type='hidden' name='AnswerID" + (i + 1).ToString() + "' id='AnswerID" + (i + 1).ToString() + "' value='" + dt.Rows[i]["AnswerID"].ToString() + "' readonly>";
+                html += "<input type='hidden' name='TempID" + (i + 1).ToString() + "' id='TempID" + (i + 1).ToString() + "' value='" + dt.Rows[i]["TempID"].ToString() + "' readonly>";
+                html += "<input type='hidden' name='AnswerID" + (i + 1).ToString() + "' id='AnswerID" + (i + 1).ToString() + "' value='" + dt.Rows[i]["AnswerID"].ToString() + "' readonly>";
                 if(dt.Rows[i]["QuesType"].ToString() == "单项选择")
                 {
-                    ErrorInfo += "<input type='hidden' name='QuesType" + (i + 1).ToString() + "' id='QuesType" + (i + 1).ToString() + "' value='" + dt.Rows[i]["QuesType"].ToString() + "' readonly>";
-                    ErrorInfo += "<div class='weui-cells__title weui-start'><a id='l" + (i + 1).ToString() + "'></a>" + (i + 1).ToString() + "．" + dt.Rows[i]["TitleText"].ToString() + "</div>";
-                    ErrorInfo += "<div class='weui-form' id='Opt" + (i + 1).ToString() + "'>";
-                    ErrorInfo += "<div class='weui-form-li'>";
-                    ErrorInfo += "<input class='weui-form-checkbox' name='Opt" + (i + 1).ToString() + "' id='Opt" + (i + 1).ToString() + "1' value='" + dt.Rows[i]["UserOpt1"].ToString() + "' type='radio' " + dt.Rows[i]["UserOpt1"].ToString() + " " + state + " onclick='ChangeOpt(this.name)'>";
-                    ErrorInfo += "<label for='Opt" + (i + 1).ToString() + "1'>";
-                    ErrorInfo += "<i class='weui-icon-radio'></i><div class='weui-form-text'><p>" + dt.Rows[i]["Opt1"].ToString() + "（" + dt.Rows[i]["Sco1"].ToString() + "分）</p></div>";
-                    ErrorInfo += "</label>";
-                    ErrorInfo += "</div>";
-                    ErrorInfo += "<div class='weui-form-li'>";
-                    ErrorInfo += "<input class='weui-form-checkbox' name='Opt" + (i + 1).ToString() + "' id='Opt" + (i + 1).ToString() + "2' value='" + dt.Rows[i]["UserOpt2"].ToString() + "' type='radio' " + dt.Rows[i]["UserOpt2"].ToString() + " " + state + " onclick='ChangeOpt(this.name)'>";
-                    ErrorInfo += "<label for='Opt" + (i + 1).ToString() + "2'>";
-                    ErrorInfo += "<i class='weui-icon-radio'></i><div class='weui-form-text'><p>" + dt.Rows[i]["Opt2"].ToString() + "（" + dt.Rows[i]["Sco2"].ToString() + "分）</p></div>";
-                    ErrorInfo += "</label>";
-                    ErrorInfo += "</div>";
+                    html += "<input type='hidden' name='QuesType" + (i + 1).ToString() + "' id='QuesType" + (i + 1).ToString() + "' value='" + dt.Rows[i]["QuesType"].ToString() + "' readonly>";
+                    html += "<div class='weui-cells__title weui-start'><a id='l" + (i + 1).ToString() + "'></a>" + (i + 1).ToString() + "．" + dt.Rows[i]["TitleText"].ToString() + "</div>";
+                    html += "<div class='weui-form' id='Opt" + (i + 1).ToString() + "'>";
+                    html += "<div class='weui-form-li'>";
+                    html += "<input class='weui-form-checkbox' name='Opt" + (i + 1).ToString() + "' id='Opt" + (i + 1).ToString() + "1' value='" + dt.Rows[i]["UserOpt1"].ToString() + "' type='radio' " + dt.Rows[i]["UserOpt1"].ToString() + " " + state + " onclick='ChangeOpt(this.name)'>";
+                    html += "<label for='Opt" + (i + 1).ToString() + "1'>";
+                    html += "<i class='weui-icon-radio'></i><div class='weui-form-text'><p>" + dt.Rows[i]["Opt1"].ToString() + "（" + dt.Rows[i]["Sco1"].ToString() + "分）</p></div>";
+                    html += "</label>";
+                    html += "</div>";
+                    html += "<div class='weui-form-li'>";
+                    html += "<input class='weui-form-checkbox' name='Opt" + (i + 1).ToString() + "' id='Opt" + (i + 1).ToString() + "2' value='" + dt.Rows[i]["UserOpt2"].ToString() + "' type='radio' " + dt.Rows[i]["UserOpt2"].ToString() + " " + state + " onclick='ChangeOpt(this.name)'>";
+                    html += "<label for='Opt" + (i + 1).ToString() + "2'>";
+                    html += "<i class='weui-icon-radio'></i><div class='weui-form-text'><p>" + dt.Rows[i]["Opt2"].ToString() + "（" + dt.Rows[i]["Sco2"].ToString() + "分）</p></div>";
+                    html += "</label>";
+                    html += "</div>";
                     if(dt.Rows[i]["Opt3"].ToString() != "")
                     {
-                        ErrorInfo += "<div class='weui-form-li'>";
-                        ErrorInfo += "<input class='weui-form-checkbox' name='Opt" + (i + 1).ToString() + "' id='Opt" + (i + 1).ToString() + "3' value='" + dt.Rows[i]["UserOpt3"].ToString() + "' type='radio' " + dt.Rows[i]["UserOpt3"].ToString() + " " + state + " onclick='ChangeOpt(this.name)'>";
-                        ErrorInfo += "<label for='Opt" + (i + 1).ToString() + "3'>";
-                        ErrorInfo += "<i class='weui-icon-radio'></i><div class='weui-form-text'><p>" + dt.Rows[i]["Opt3"].ToString() + "（" + dt.Rows[i]["Sco3"].ToString() + "分）</p></div>";
-                        ErrorInfo += "</label>";
-                        ErrorInfo += "</div>";
+                        html += "<div class='weui-form-li'>";
+                        html += "<input class='weui-form-checkbox' name='Opt" + (i + 1).ToString() + "' id='Opt" + (i + 1).ToString() + "3' value='" + dt.Rows[i]["UserOpt3"].ToString() + "' type='radio' " + dt.Rows[i]["UserOpt3"].ToString() + " " + state + " onclick='ChangeOpt(this.name)'>";
+                        html += "<label for='Opt" + (i + 1).ToString() + "3'>";
+                        html += "<i class='weui-icon-radio'></i><div class='weui-form-text'><p>" + dt.Rows[i]["Opt3"].ToString() + "（" + dt.Rows[i]["Sco3"].ToString() + "分）</p></div>";
+                        html += "</label>";
+                        html += "</div>";
                     }
                     if (dt.Rows[i]["Opt4"].ToString() != "")
                     {
-                        ErrorInfo += "<div class='weui-form-li'>";
-                        ErrorInfo += "<input class='weui-form-checkbox' name='Opt" + (i + 1).ToString() + "' id='Opt" + (i + 1).ToString() + "4' value='" + dt.Rows[i]["UserOpt4"].ToString() + "' type='radio' " + dt.Rows[i]["UserOpt4"].ToString() + " " + state + " onclick='ChangeOpt(this.name)'>";
-                        ErrorInfo += "<label for='Opt" + (i + 1).ToString() + "4'>";
-                        ErrorInfo += "<i class='weui-icon-radio'></i><div class='weui-form-text'><p>" + dt.Rows[i]["Opt4"].ToString() + "（" + dt.Rows[i]["Sco4"].ToString() + "分）</p></div>";
-                        ErrorInfo += "</label>";
-                        ErrorInfo += "</div>";
+                        html += "<div class='weui-form-li'>";
+                        html += "<input class='weui-form-checkbox' name='Opt" + (i + 1).ToString() + "' id='Opt" + (i + 1).ToString() + "4' value='" + dt.Rows[i]["UserOpt4"].ToString() + "' type='radio' " + dt.Rows[i]["UserOpt4"].ToString() + " " + state + " onclick='ChangeOpt(this.name)'>";
+                        html += "<label for='Opt" + (i + 1).ToString() + "4'>";
+                        html += "<i class='weui-icon-radio'></i><div class='weui-form-text'><p>" + dt.Rows[i]["Opt4"].ToString() + "（" + dt.Rows[i]["Sco4"].ToString() + "分）</p></div>";
+                        html += "</label>";
+                        html += "</div>";
                     }
-                    ErrorInfo += "</div>";
+                    html += "</div>";
                 }
                 if (dt.Rows[i]["QuesType"].ToString() == "意见建议")
                 {
-                    ErrorInfo += "<input type='hidden' name='QuesType" + (i + 1).ToString() + "' id='QuesType" + (i + 1).ToString() + "' value='" + dt.Rows[i]["QuesType"].ToString() + "' readonly>";
-                    ErrorInfo += "<div class='weui-cells__title'>" + (i + 1).ToString() + "．" + dt.Rows[i]["TitleText"].ToString() + "</div>";
-                    ErrorInfo += "<div class='weui-form'>";
-                    ErrorInfo += "<div class='weui-form-li'>";
-                    ErrorInfo += "<textarea class='weui-form-area' name='Advice" + (i + 1).ToString() + "' id='Advice" + (i + 1).ToString() + "' rows='5' cols='60' " + state + " >" + System.Web.HttpUtility.HtmlEncode(dt.Rows[i]["UserAdvice"].ToString()) + "</textarea>";
-                    ErrorInfo += "</div>";
-                    ErrorInfo += "</div>";
+                    html += "<input type='hidden' name='QuesType" + (i + 1).ToString() + "' id='QuesType" + (i + 1).ToString() + "' value='" + dt.Rows[i]["QuesType"].ToString() + "' readonly>";
+                    html += "<div class='weui-cells__title'>" + (i + 1).ToString() + "．" + dt.Rows[i]["TitleText"].ToString() + "</div>";
+                    html += "<div class='weui-form'>";
+                    html += "<div class='weui-form-li'>";
+                    html += "<textarea class='weui-form-area' name='Advice" + (i + 1).ToString() + "' id='Advice" + (i + 1).ToString() + "' rows='5' cols='60' " + state + " >" + System.Web.HttpUtility.HtmlEncode(dt.Rows[i]["UserAdvice"].ToString()) + "</textarea>";
+                    html += "</div>";
+                    html += "</div>";
                 }
             }
-            return ErrorInfo;
+            return html;
         }
 
         /// <summary>

@@ -147,7 +147,7 @@ namespace DAL
             }
 
             List<SqlParameter> paras = new List<SqlParameter>();
-            paras.Add(new SqlParameter("@UserID", (object)SessionInfo.UserID));
+            paras.Add(new SqlParameter("@UserID", SessionInfo.UserID));
             if (!string.IsNullOrEmpty(query.ParentID))
             {
                 strSql.Append(" and a.ParentID=@ParentID");

@@ -76,7 +76,7 @@ namespace Tests
 
             Web.SignIn(999, "student", 2);
             ActionExecutingContext refused = HelpIndex();
-            new GlobalFilter { Prama = "menu" }.OnActionExecuting(refused);
+            new GlobalFilter { Param = "menu" }.OnActionExecuting(refused);
             Assert.Contains("您没有访问此功能的权限", ((ContentResult)refused.Result).Content);
 
             Web.NewSession();

@@ -25,9 +25,9 @@ namespace UI
         }
 
         /// <summary>
-        /// Named form of the constructor's argument: Prama = "menu" turns on the menu check.
+        /// Named form of the constructor's argument: Param = "menu" turns on the menu check.
         /// </summary>
-        public string Prama
+        public string Param
         {
             get { return _type; }
             set { _type = value; }

@@ -13,7 +13,7 @@ namespace UI.Controllers
     {
         // GET: /Department/
         Department bll = new Department();
-        [GlobalFilter(Prama = "menu")]
+        [GlobalFilter(Param = "menu")]
         public ActionResult Index()
         {
             return View();

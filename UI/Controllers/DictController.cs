@@ -13,7 +13,7 @@ namespace UI.Controllers
     {
         // GET: /Dict/
         DictValue bll = new DictValue();
-        [GlobalFilter(Prama = "menu")]
+        [GlobalFilter(Param = "menu")]
         public ActionResult Index()
         {
             return View();

@@ -12,7 +12,7 @@ namespace UI.Controllers
     {
         // GET: /Notice/
         Notice bll = new Notice();
-        [GlobalFilter(Prama = "menu")]
+        [GlobalFilter(Param = "menu")]
         public ActionResult Index()
         {
             return View();

@@ -12,7 +12,7 @@ namespace UI.Controllers
     {
         // GET: /OperateLog/
         OperLog bll = new OperLog();
-        [GlobalFilter(Prama = "menu")]
+        [GlobalFilter(Param = "menu")]
         public ActionResult Index()
         {
             return View();

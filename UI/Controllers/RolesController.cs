@@ -15,7 +15,7 @@ namespace UI.Controllers
  
         Role bll = new Role();
         RoleUser usersrolebll = new RoleUser();
-        [GlobalFilter(Prama="menu")]
+        [GlobalFilter(Param="menu")]
         public ActionResult Index()
         {
 

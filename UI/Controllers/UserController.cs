@@ -151,7 +151,7 @@ namespace UI.Controllers
             {
                 if (!bll.UpdatePass(DESEncrypt.Encrypt(newPwd), Convert.ToInt32(SessionInfo.UserID)))
                 {
-                    vError = "修改失败，请联系管理员！";
+                    vError = ErrorPrompt.UpdateError;
                 }
             }
             return vError;
@@ -172,7 +172,7 @@ namespace UI.Controllers
             {
                 if (!bll.UpdatePassSelf(DESEncrypt.Encrypt(newPwd), Convert.ToInt32(SessionInfo.UserID)))
                 {
-                    vError = "修改失败，请联系管理员！";
+                    vError = ErrorPrompt.UpdateError;
                 }
             }
             return vError;

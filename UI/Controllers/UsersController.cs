@@ -14,7 +14,7 @@ namespace UI.Controllers
         // GET: /Users/
         
         User bll = new User();
-        [GlobalFilter(Prama="menu")]
+        [GlobalFilter(Param="menu")]
         public ActionResult Index()
         {
             return View();
@@ -104,7 +104,7 @@ namespace UI.Controllers
             }
             else if (!bll.UpdatePass(DESEncrypt.Encrypt(newPwd), Convert.ToInt32(SessionInfo.UserID)))
             {
-                error = "修改失败，请联系管理员！";
+                error = ErrorPrompt.UpdateError;
             }
             return error;
         }
