@@ -267,7 +267,7 @@ namespace BLL
             try
             {
                 //循环批量删除
-                foreach (string classId in ids.ToString().Split(','))
+                foreach (string classId in ids.Split(','))
                 {
                     //只能删除自己添加的
                     if (GetModel(tran, Convert.ToInt32(classId)).CreateUserID != Convert.ToInt32(Model.SessionInfo.UserID))

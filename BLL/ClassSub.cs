@@ -197,7 +197,7 @@ namespace BLL
             object tran = transModle.CreatTransaction();
             try
             {
-                string[] idList = ids.ToString().Split(',');
+                string[] idList = ids.Split(',');
                 for (int i = 0; i < idList.Length; i++)
                 {
                     //删除班级科目的所有答卷

@@ -182,7 +182,7 @@ namespace BLL
             object tran = transModle.CreatTransaction();
             try
             {
-                string[] idList = ids.ToString().Split(',');
+                string[] idList = ids.Split(',');
                 for (int i = 0; i < idList.Length; i++)
                 {
                     //删除班级用户的所有答卷

@@ -198,7 +198,7 @@ namespace BLL
             try
             {
                 //循环批量删除
-                foreach (string subId in ids.ToString().Split(','))
+                foreach (string subId in ids.Split(','))
                 {
                     //只能删除自己添加的
                     if (GetModel(null, Convert.ToInt32(subId)).CreateUserID != Convert.ToInt32(Model.SessionInfo.UserID))

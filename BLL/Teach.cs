@@ -237,7 +237,7 @@ namespace BLL
             try
             {
                 //循环批量删除
-                foreach (string teachId in ids.ToString().Split(','))
+                foreach (string teachId in ids.Split(','))
                 {
                     //只能删除自己添加的
                     if (GetModel(null, Convert.ToInt32(teachId)).CreateUserID != Convert.ToInt32(Model.SessionInfo.UserID))
@@ -334,8 +334,8 @@ namespace BLL
                 if (GetModel(null, teachId).CreateUserID == Convert.ToInt32(Model.SessionInfo.UserID))
                 {
                     //循环批量删除
-                    string[] strClassids = classids.ToString().Split(',');
-                    string[] strSubids = subids.ToString().Split(',');
+                    string[] strClassids = classids.Split(',');
+                    string[] strSubids = subids.Split(',');
 
 
                     for (int i = 0; i < strClassids.Length; i++)

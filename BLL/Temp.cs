@@ -185,7 +185,7 @@ namespace BLL
             string info = "";
             try
             {
-                string[] idList = ids.ToString().Split(',');
+                string[] idList = ids.Split(',');
                 for (int i = 0; i < idList.Length; i++)
                 {
 

@@ -187,7 +187,7 @@ namespace BLL
                 model1.CreateUserID = model.CreateUserID;
                 MessPhone = model1.Phone;
                 MessText = modelSystemSet.Col3;
-                MessText = MessText.Replace("[LoginID]", model1.LoginID).Replace("[Pwd]", Utility.DESEncrypt.Decrypt(model1.Pwd)).ToString();
+                MessText = MessText.Replace("[LoginID]", model1.LoginID).Replace("[Pwd]", Utility.DESEncrypt.Decrypt(model1.Pwd));
                 model1.MessState = SendMobileMSM(MessUserName, MessKey, MessPhone, MessText);
                 if (!UpdateMess(null, model1))
                 {
@@ -442,7 +442,7 @@ namespace BLL
             string ErrorInfo = "";
             try
             {
-                string[] ArrIDs = ids.ToString().Split(',');
+                string[] ArrIDs = ids.Split(',');
                 for (int i = 0; i < ArrIDs.Length; i++)
                 {
                     if (GetModel(null, Convert.ToInt32(ArrIDs[i])).CreateUserID == Convert.ToInt32(Model.SessionInfo.UserID))
@@ -601,7 +601,7 @@ namespace BLL
                     model.CreateUserID = int.Parse(dt.Rows[i]["CreateUserID"].ToString());
                     MessPhone = model.Phone;
                     MessText = modelSystemSet.Col3;
-                    MessText = MessText.Replace("[LoginID]", model.LoginID).Replace("[Pwd]", Utility.DESEncrypt.Decrypt(model.Pwd)).ToString();
+                    MessText = MessText.Replace("[LoginID]", model.LoginID).Replace("[Pwd]", Utility.DESEncrypt.Decrypt(model.Pwd));
                     model.MessState = SendMobileMSM(MessUserName, MessKey, MessPhone, MessText);
                     if (!UpdateMess(null, model))
                     {
@@ -921,7 +921,7 @@ namespace BLL
         public static string SendMobileMSM(string uid, string key, string mobile, string body)
         {
             string sURL = "http://utf8.sms.webchinese.cn/?Uid=" + System.Web.HttpUtility.UrlEncode(uid) + "&Key=" + System.Web.HttpUtility.UrlEncode(key) + "&smsMob=" + System.Web.HttpUtility.UrlEncode(mobile) + "&smsText=" + System.Web.HttpUtility.UrlEncode(body);
-            string str = sURL.Trim().ToString();
+            string str = sURL.Trim();
             try
             {
                 HttpWebRequest wReq = (HttpWebRequest)HttpWebRequest.Create(str);
